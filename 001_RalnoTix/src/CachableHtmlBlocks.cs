@@ -8,7 +8,7 @@ using System.Linq;
 
 using Newtonsoft.Json;
 
-using DataModel.HtmlBlocks;
+using static RalnoTix.DataModel.HtmlBlocks;
 
 namespace RalnoTix
 {
@@ -42,6 +42,7 @@ namespace RalnoTix
                 // remove file
                 System.IO.File.Delete(JsonHTMLCache);
                 cached_blocks = null;
+                lasCheck = DateTime.MinValue;
             };
         }
 

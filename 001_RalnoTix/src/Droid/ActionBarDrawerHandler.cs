@@ -1,5 +1,3 @@
-using Android.Support.V4.App;
-using Android.Support.V7.Widget;
 using Android.Widget;
 using Android.Support.V4.Widget;
 using Android.Views;

@@ -8,7 +8,6 @@ using Android.Util;
 using Android.Webkit;
 using Android.Widget;
 
-using Java.Security;
 using RalnoTix.Droid.Adapters;
 using Newtonsoft.Json;
 using Android.Views;

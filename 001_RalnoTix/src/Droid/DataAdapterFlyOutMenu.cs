@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Android.App;
 using Android.Content;
 using Android.Widget;
 using Android.Views;

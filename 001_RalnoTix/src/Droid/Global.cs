@@ -1,5 +1,5 @@
 using Android.Views;
-using RalnoTix.DataModel;
+using static RalnoTix.DataModel;
 using Android.Support.V7.App;
 using Android.Content;
 using RalnoTix.Droid.Helpers;
@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using Android.Widget;
 using System;
 
-namespace RalnoTix.Droid
+namespace RalnoTix.Droid.Activities
 {
     public static class Global
     {
@@ -32,6 +32,12 @@ namespace RalnoTix.Droid
             var decorView = window.DecorView;
             var resId = activity.Resources.GetIdentifier("action_bar_container", "id", "android");
             return activity.FindViewById(resId);
+        }
+
+        public static void iniActionBar(ActivityBase activity)
+        {
+            activity.SupportActionBar.SetDisplayHomeAsUpEnabled(true);
+            activity.SupportActionBar.SetHomeButtonEnabled(true);
         }
 
         public static class ServiceItem

@@ -4,7 +4,7 @@ using Android.Widget;
 using RalnoTix.Droid.Adapters;
 using Android.Webkit;
 using Android.Graphics;
-using RalnoTix.DataModel;
+using static RalnoTix.DataModel;
 
 namespace RalnoTix.Droid.Activities
 {

@@ -7,7 +7,7 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using DataModel;
+using static RalnoTix.DataModel;
 using RalnoTix.Droid.Adapters;
 using Newtonsoft.Json;
 using PerpetualEngine.Storage;

@@ -3,7 +3,7 @@ using Android.OS;
 using Android.Widget;
 using Android.Graphics;
 using RalnoTix.Droid.Adapters;
-using RalnoTix.DataModel;
+using static RalnoTix.DataModel;
 using Android.Webkit;
 using Android.Views;
 using System;

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.OS;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Provider;
 using Android.Views;
 using Android.Widget;
 using RalnoTix.Droid.Adapters;

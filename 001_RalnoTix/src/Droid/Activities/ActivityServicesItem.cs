@@ -7,13 +7,12 @@ using Android.Content;
 using Android.OS;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Provider;
 using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 using RalnoTix.Droid.Adapters;
 using ModernHttpClient;
-using DataModel;
+using static RalnoTix.DataModel;
 
 namespace RalnoTix.Droid.Activities
 {

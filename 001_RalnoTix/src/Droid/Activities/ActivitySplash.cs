@@ -1,10 +1,9 @@
-using Android.Animation;
 using Android.App;
 using Android.Content.PM;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using RalnoTix.DataModel;
+using static RalnoTix.DataModel;
 using Android.Content;
 using PerpetualEngine.Storage;
 using RalnoTix.Droid.Helpers;

@@ -3,7 +3,7 @@ using Android.App;
 using Android.OS;
 using Android.Webkit;
 using Android.Widget;
-using DataModel;
+using static RalnoTix.DataModel;
 using RalnoTix.Droid.Adapters;
 
 namespace RalnoTix.Droid.Activities

@@ -1,0 +1,87 @@
+// Stands in for Mono.Android's Android.Views.LayoutInflater: builds views from the app's embedded layout XML.
+using System.Linq;
+using System.Xml.Linq;
+using Android.Content;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+using Android.Support.V4.Widget;
+using Android.Webkit;
+using Android.Widget;
+
+namespace Android.Views
+{
+	public class LayoutInflater : Java.Lang.Object
+	{
+		readonly Context context;
+		LayoutInflater(Context context) { this.context = context; }
+
+		public static LayoutInflater From(Context context) => new LayoutInflater(context);
+
+		public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+
+		public View Inflate(int resource, ViewGroup root, bool attachToRoot)
+		{
+			var v = Build(Host.Layout(resource));
+			if (!attachToRoot)
+				return v;
+			root.AddView(v);
+			return root;
+		}
+
+		View Build(XElement e)
+		{
+			string A(string name) => (string)e.Attribute(Host.A + name);
+			if (e.Name.LocalName == "include") {
+				var inc = Build(Host.Layout(Host.Id("layout", ((string)e.Attribute("layout")).Substring(8))));
+				Apply(inc, A("id"), A("visibility"));
+				return inc;
+			}
+			var tag = e.Name.LocalName.Split('.').Last();
+			View v = tag switch {
+				"LinearLayout" => new LinearLayout(context),
+				"RelativeLayout" => new RelativeLayout(context),
+				"FrameLayout" => new FrameLayout(context),
+				"ScrollView" => new ScrollView(context),
+				"TableLayout" => new TableLayout(context),
+				"TableRow" => new TableRow(context),
+				"DrawerLayout" => new DrawerLayout(context),
+				"ListView" => new ListView(context),
+				"GridView" => new GridView(context),
+				"TextView" => new TextView(context),
+				"EditText" => new EditText(context),
+				"Button" => new Button(context),
+				"CheckBox" => new CheckBox(context),
+				"Switch" => new Switch(context),
+				"ImageView" => new ImageView(context),
+				"ProgressBar" => new ProgressBar(context),
+				"WebView" => new WebView(context),
+				_ => e.HasElements ? new ViewGroup(context) : new View(context)
+			};
+			Apply(v, A("id"), A("visibility"));
+			if (A("enabled") != null)
+				v.Enabled = A("enabled") == "true";
+			if (A("clickable") != null)
+				v.Clickable = A("clickable") == "true";
+			if (v is TextView t) {
+				t.Text = Host.Text(A("text"));
+				t.Hint = Host.Text(A("hint"));
+			}
+			if (v is CompoundButton c)
+				c.Checked = A("checked") == "true";
+			if (v is ImageView i && A("src") != null)
+				i.SetImageDrawable(new Drawable { name = A("src").Substring(1) });
+			if (v is ViewGroup g)
+				foreach (var k in e.Elements())
+					g.AddView(Build(k));
+			return v;
+		}
+
+		static void Apply(View v, string id, string visibility)
+		{
+			if (id != null)
+				v.Id = Host.Id("id", id.Substring(id.IndexOf('/') + 1));
+			if (visibility != null)
+				v.Visibility = visibility == "gone" ? ViewStates.Gone : visibility == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
+		}
+	}
+}

@@ -1,0 +1,115 @@
+// Stands in for Mono.Android's Android.Views: the view tree, its events and the window.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+
+namespace Android.Views
+{
+	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+	public enum MotionEventActions { Down, Up, Move, Cancel, Outside }
+	public enum GravityFlags { Start = 8388611 }
+
+	public interface IMenuItem
+	{
+		int ItemId { get; }
+	}
+
+	public sealed class MotionEvent : Java.Lang.Object
+	{
+		internal MotionEvent(MotionEventActions action) { Action = action; }
+		public MotionEventActions Action { get; }
+	}
+
+	public class Window : Java.Lang.Object
+	{
+		internal Window(View decorView) { DecorView = decorView; }
+		public View DecorView { get; }
+	}
+
+	// Views may be touched from any thread; children are kept under a lock.
+	public class View : Java.Lang.Object
+	{
+		internal ViewGroup parent;
+		public View(Context context) { Context = context; }
+		public Context Context { get; }
+		public int Id { get; set; } = -1;
+		public ViewStates Visibility { get; set; }
+		public bool Enabled { get; set; } = true;
+		public bool Clickable { get; set; }
+		public event EventHandler Click;
+		public event EventHandler<TouchEventArgs> Touch;
+
+		internal bool Listens => Click != null || Touch != null;
+		internal virtual View[] Kids => Array.Empty<View>();
+
+		// A tap: Down and Up to a touch listener; when it leaves them unhandled, or there is none, a click.
+		internal void Tap()
+		{
+			if (!Enabled)
+				return;
+			if (Touch != null && Raise(MotionEventActions.Down) & Raise(MotionEventActions.Up))
+				return;
+			if (this is Widget.CompoundButton b)
+				b.Checked = !b.Checked;
+			PerformClick();
+		}
+
+		bool Raise(MotionEventActions a)
+		{
+			var e = new TouchEventArgs(true, new MotionEvent(a));
+			Touch?.Invoke(this, e);
+			return e.Handled;
+		}
+
+		public bool PerformClick()
+		{
+			Click?.Invoke(this, EventArgs.Empty);
+			return Click != null;
+		}
+
+		public View FindViewById(int id) => id == -1 ? null : Find(id);
+		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
+		internal View Find(int id) => Id == id ? this : Kids.Select(k => k.Find(id)).FirstOrDefault(v => v != null);
+
+		public bool Post(Action action)
+		{
+			if (Context == null || Context.gen == Host.Gen)
+				Host.Post(action);
+			return true;
+		}
+
+		public void SetBackgroundColor(Color color) { }
+		public void SetBackgroundDrawable(Drawable d) { }
+		public void SetBackgroundResource(int resid) { }
+
+		public class TouchEventArgs : EventArgs
+		{
+			public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
+			public bool Handled { get; set; }
+			public MotionEvent Event { get; }
+		}
+	}
+
+	public class ViewGroup : View
+	{
+		readonly List<View> kids = new List<View>();
+		public ViewGroup(Context context) : base(context) { }
+
+		public void AddView(View child)
+		{
+			lock (kids) kids.Add(child);
+			child.parent = this;
+		}
+
+		public void RemoveAllViews()
+		{
+			lock (kids) kids.Clear();
+		}
+
+		internal override View[] Kids { get { lock (kids) return kids.ToArray(); } }
+	}
+}

@@ -53,7 +53,7 @@ namespace RalnoTix
 
         private static void LoadFromCache()
         {
-            try {
+            lock (_lock) try {
                 if (System.IO.File.Exists(JsonHTMLCache)) {
                     string json = System.IO.File.ReadAllText(JsonHTMLCache, System.Text.Encoding.UTF8);
                     cached_blocks = JsonConvert.DeserializeObject<Dictionary<string, block>>(json);
@@ -64,7 +64,7 @@ namespace RalnoTix
 
         private static void SaveToCache(Dictionary<string, block>cache)
         {
-            try {
+            lock (_lock) try {
                 string json = JsonConvert.SerializeObject(cache);
                 System.IO.File.WriteAllText(JsonHTMLCache, json, System.Text.Encoding.UTF8);
                 // The timestamp is written only after the file write succeeds.

@@ -52,7 +52,6 @@ namespace Android.App
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
 		protected internal virtual void OnResume() { }
-		protected internal virtual void OnPause() { }
 		protected internal virtual void OnDestroy() { }
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 		public virtual void OnBackPressed() => Finish();

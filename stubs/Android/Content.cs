@@ -14,17 +14,6 @@ namespace Java.Lang
 	public interface ICharSequence { }
 }
 
-namespace Android
-{
-	public sealed class Resource
-	{
-		public sealed class Id
-		{
-			public const int Home = 16908332;
-		}
-	}
-}
-
 namespace Android.Runtime
 {
 	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef = 2 }
@@ -40,7 +29,7 @@ namespace Android.Runtime
 
 namespace Android.Content.PM
 {
-	public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
+	public enum LaunchMode { Multiple, SingleTop }
 }
 
 namespace Android.Content.Res
@@ -74,7 +63,7 @@ namespace Android.Content
 	public abstract class Context : Java.Lang.Object
 	{
 		internal readonly int gen = Host.Gen;
-		public const string ConnectivityService = "connectivity", NotificationService = "notification", LayoutInflaterService = "layout_inflater";
+		public const string ConnectivityService = "connectivity", NotificationService = "notification";
 		public virtual Context ApplicationContext => Host.App;
 		public virtual Res.Resources Resources { get; } = new Res.Resources();
 		public virtual string PackageName => Host.Package;
@@ -85,8 +74,7 @@ namespace Android.Content
 
 		public virtual Java.Lang.Object GetSystemService(string name) =>
 			name == ConnectivityService ? new Net.ConnectivityManager() :
-			name == NotificationService ? new App.NotificationManager() :
-			name == LayoutInflaterService ? LayoutInflater.From(this) : (Java.Lang.Object)null;
+			name == NotificationService ? new App.NotificationManager() : (Java.Lang.Object)null;
 	}
 
 	public class ContextWrapper : Context
@@ -110,7 +98,7 @@ namespace Android.Content
 	}
 
 	[Flags]
-	public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000 }
+	public enum ActivityFlags { ClearTop = 0x4000000 }
 
 	public enum FileCreationMode { Private }
 
@@ -131,14 +119,11 @@ namespace Android.Content
 
 		public Intent PutExtra(string name, string value) => Put(name, value);
 		public Intent PutExtra(string name, string[] value) => Put(name, value);
-		public Intent PutExtra(string name, int value) => Put(name, value);
-		public Intent PutExtra(string name, bool value) => Put(name, value);
 		Intent Put(string name, object value) { extras[name] = value; return this; }
 
 		public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
 		public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
 		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 		public Intent SetData(Net.Uri data) { Data = data; return this; }
 		public Intent SetType(string type) { Type = type; return this; }
 	}
@@ -153,7 +138,6 @@ namespace Android.Content
 	{
 		ISharedPreferencesEditor PutString(string key, string value);
 		bool Commit();
-		void Apply();
 	}
 
 	// Kept as a JSON file in the device's data folder.
@@ -171,7 +155,6 @@ namespace Android.Content
 		public string GetString(string key, string defValue) => map.TryGetValue(key, out var v) ? v : defValue;
 		public ISharedPreferencesEditor Edit() => this;
 		public ISharedPreferencesEditor PutString(string key, string value) { map[key] = value; return this; }
-		public void Apply() => Commit();
 
 		public bool Commit()
 		{
@@ -209,7 +192,7 @@ namespace Android.Net
 		public override string ToString() => text;
 	}
 
-	public enum ConnectivityType { Mobile, Wifi }
+	public enum ConnectivityType { Wifi = 1 }
 
 	public class NetworkInfo : Java.Lang.Object
 	{
@@ -234,7 +217,7 @@ namespace Android.Util
 		static int Write(string level, string tag, string msg) { Console.Error.WriteLine(level + "/" + tag + ": " + msg); return 0; }
 	}
 
-	public enum ComplexUnitType { Px, Dip }
+	public enum ComplexUnitType { Dip = 1 }
 
 	public class DisplayMetrics
 	{
@@ -243,6 +226,6 @@ namespace Android.Util
 
 	public static class TypedValue
 	{
-		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit == ComplexUnitType.Dip ? value * metrics.Density : value;
+		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value * metrics.Density;
 	}
 }

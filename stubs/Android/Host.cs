@@ -37,7 +37,6 @@ namespace Android.Runtime
 		{
 			Shutdown();
 			lock (gate) {
-				Gen++;
 				AppAssembly = app; Large = large; DataDir = dataDir;
 				looper = new Thread(Loop) { IsBackground = true, Name = "main" };
 			}
@@ -55,7 +54,7 @@ namespace Android.Runtime
 				if (p.Length == 3 && p[0] == "Resources")
 					files[p[1] + "/" + p[2].Split('.')[0]] = n;
 				if (p.Length == 3 && p[1] == "values")
-					foreach (var e in Xml(n).Elements())
+					foreach (var e in Xml(n).Elements().Where(x => x.Attribute("name") != null))
 						values[e.Name.LocalName + "/" + ((string)e.Attribute("name")).Replace('.', '_')] = Unescape(e.Value);
 			}
 			var m = Xml("Properties/AndroidManifest.xml");
@@ -67,6 +66,7 @@ namespace Android.Runtime
 		internal static void Shutdown()
 		{
 			lock (gate) {
+				Gen++;
 				looper = null; queue.Clear(); http = 0; pending.Clear(); waiting.Clear();
 				Stack.Clear(); Dialogs.Clear(); Notifications.Clear(); Outside.Clear(); Errors.Clear();
 				App = null; AppAssembly = null;
@@ -258,7 +258,7 @@ namespace Android.Runtime
 				return;
 			}
 			var at = t.GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute();
-			bool single = at.LaunchMode == LaunchMode.SingleTop || (i.Flags & ActivityFlags.SingleTop) != 0;
+			bool single = at.LaunchMode == LaunchMode.SingleTop;
 			int k;
 			lock (gate)
 				k = (i.Flags & ActivityFlags.ClearTop) != 0 ? Stack.FindLastIndex(a => a.GetType() == t)
@@ -305,10 +305,8 @@ namespace Android.Runtime
 
 		static void Pause(Activity a)
 		{
-			if (a != null && a.resumed) {
+			if (a != null)
 				a.resumed = false;
-				a.OnPause();
-			}
 		}
 
 		static void Resume(Activity a)

@@ -42,8 +42,6 @@ namespace Android.Views
 				"RelativeLayout" => new RelativeLayout(context),
 				"FrameLayout" => new FrameLayout(context),
 				"ScrollView" => new ScrollView(context),
-				"TableLayout" => new TableLayout(context),
-				"TableRow" => new TableRow(context),
 				"DrawerLayout" => new DrawerLayout(context),
 				"ListView" => new ListView(context),
 				"GridView" => new GridView(context),

@@ -46,23 +46,19 @@ namespace Android.Views
 		internal bool Listens => Click != null || Touch != null;
 		internal virtual View[] Kids => Array.Empty<View>();
 
-		// A tap: Down and Up to a touch listener; when it leaves them unhandled, or there is none, a click.
+		// A tap: Down and Up to a touch listener (which takes the touch), else a click; a check box toggles first.
 		internal void Tap()
 		{
 			if (!Enabled)
 				return;
-			if (Touch != null && Raise(MotionEventActions.Down) & Raise(MotionEventActions.Up))
+			if (Touch != null) {
+				Touch.Invoke(this, new TouchEventArgs(new MotionEvent(MotionEventActions.Down)));
+				Touch.Invoke(this, new TouchEventArgs(new MotionEvent(MotionEventActions.Up)));
 				return;
+			}
 			if (this is Widget.CompoundButton b)
 				b.Checked = !b.Checked;
 			PerformClick();
-		}
-
-		bool Raise(MotionEventActions a)
-		{
-			var e = new TouchEventArgs(true, new MotionEvent(a));
-			Touch?.Invoke(this, e);
-			return e.Handled;
 		}
 
 		public bool PerformClick()
@@ -88,8 +84,7 @@ namespace Android.Views
 
 		public class TouchEventArgs : EventArgs
 		{
-			public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
-			public bool Handled { get; set; }
+			internal TouchEventArgs(MotionEvent e) { Event = e; }
 			public MotionEvent Event { get; }
 		}
 	}

@@ -57,14 +57,8 @@ namespace Android.Text
 
 	public class TextChangedEventArgs : EventArgs
 	{
-		public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
-		{
-			Text = text; Start = start; BeforeCount = before; AfterCount = after;
-		}
+		internal TextChangedEventArgs(IEnumerable<char> text) { Text = text; }
 		public IEnumerable<char> Text { get; }
-		public int Start { get; }
-		public int BeforeCount { get; }
-		public int AfterCount { get; }
 	}
 }
 
@@ -79,8 +73,6 @@ namespace Android.Widget
 	public class LinearLayout : ViewGroup { public LinearLayout(Context context) : base(context) { } }
 	public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
 	public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
-	public class TableLayout : LinearLayout { public TableLayout(Context context) : base(context) { } }
-	public class TableRow : LinearLayout { public TableRow(Context context) : base(context) { } }
 
 	public class ScrollView : FrameLayout
 	{
@@ -102,9 +94,8 @@ namespace Android.Widget
 		{
 			get => text;
 			set {
-				var old = text;
 				text = value ?? "";
-				TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, old.Length, text.Length));
+				TextChanged?.Invoke(this, new TextChangedEventArgs(text));
 			}
 		}
 
@@ -127,15 +118,11 @@ namespace Android.Widget
 				if (on == value)
 					return;
 				on = value;
-				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+				CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
 			}
 		}
 
-		public class CheckedChangeEventArgs : EventArgs
-		{
-			public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-			public bool IsChecked { get; }
-		}
+		public class CheckedChangeEventArgs : EventArgs { }
 	}
 
 	public class CheckBox : CompoundButton { public CheckBox(Context context) : base(context) { } }
@@ -187,16 +174,13 @@ namespace Android.Widget
 		{
 			var i = Array.IndexOf(Kids, row);
 			if (adapter != null && i >= 0 && i < adapter.Count)
-				ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, i, adapter.GetItemId(i)));
+				ItemClick?.Invoke(this, new ItemClickEventArgs(i));
 		}
 
 		public class ItemClickEventArgs : EventArgs
 		{
-			public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-			public AdapterView Parent { get; }
-			public View View { get; }
+			internal ItemClickEventArgs(int position) { Position = position; }
 			public int Position { get; }
-			public long Id { get; }
 		}
 	}
 

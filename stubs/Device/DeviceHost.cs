@@ -52,6 +52,7 @@ namespace RalnoTix.Device
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", data);
 			d.context = new AssemblyLoadContext("RalnoTix.Droid", true);
 			var app = d.context.LoadFromAssemblyPath(Path.Combine(Path.GetDirectoryName(typeof(DeviceHost).Assembly.Location), "RalnoTix.Droid.dll"));
+			d.App = app;
 			Host.Boot(app, o.Large, data);
 			d.Do(() => {
 				var type = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
@@ -73,6 +74,8 @@ namespace RalnoTix.Device
 				try { Directory.Delete(ownData, true); } catch (IOException) { }
 		}
 
+		/// <summary>The app as this device loaded it, for reading its own state (its statics are this run's).</summary>
+		public Assembly App { get; private set; }
 		public string TopActivity => Host.Top?.GetType().Name;
 		public string Title => Host.Top?.Title;
 		public IReadOnlyList<(string Title, string Message)> Dialogs { get { lock (Host.gate) return Host.Dialogs.Select(x => (x.title, x.message)).ToList(); } }
@@ -298,7 +301,7 @@ namespace RalnoTix.Device
 
 		sealed class HomeItem : Java.Lang.Object, IMenuItem
 		{
-			public int ItemId => Android.Resource.Id.Home;
+			public int ItemId => 16908332; // android.R.id.home
 		}
 
 		sealed class DeviceException : InvalidOperationException

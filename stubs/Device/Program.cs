@@ -1,4 +1,4 @@
-// The start command: boots the app against the server replacement and takes one command a line.
+// Stands in for launching the app on a device: the start command, booting the app against the server replacement and taking one command a line.
 using System;
 using RalnoTix.Device;
 using RalnoTix.Server;

@@ -1,0 +1,45 @@
+// Helpers shared by the tests: a device against a server of the test's own, driven as a user would.
+using System.Reflection;
+using RalnoTix.Device;
+using RalnoTix.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RalnoTix.Tests
+{
+	public static class Phone
+	{
+		public static DeviceHost Boot(ServiceServer server, string data = null, bool large = false, string push = null)
+		{
+			var d = DeviceHost.Boot(new DeviceOptions { ServiceUrl = server.Url, DataDir = data, Large = large, PushType = push });
+			if (push == null)
+				Assert.True(d.WaitFor(() => d.TopActivity == "ActivityHome"), d.Screen());
+			return d;
+		}
+
+		/// <summary>Signs in from the login screen (opened by a locked tile) and picks the supply point.</summary>
+		public static void SignIn(this DeviceHost d, string supplyPoint, bool remember = false, string password = "Geslo.123")
+		{
+			d.Tap("Profil");
+			Assert.Equal("ActivityLogin", d.TopActivity);
+			d.Type("#tf_username", "ana");
+			d.Type("#tf_password", password);
+			if (remember)
+				d.Tap("#cb_remember_me");
+			d.Tap("#btn_login");
+			Assert.True(d.WaitFor(() => d.TopActivity == "ActivitySuplayPoints" && d.ScreenHas(supplyPoint)), d.Screen());
+			d.Tap(supplyPoint);
+			Assert.True(d.WaitFor(() => d.TopActivity == "ActivityHome"), d.Screen());
+		}
+
+		/// <summary>A static of the app as the device loaded it, e.g. ("RalnoTix.Droid.Activities.Global", "chartHtml").</summary>
+		public static object Static(this DeviceHost d, string type, string member)
+		{
+			var t = d.App.GetType(type, true);
+			return (object)t.GetField(member)?.GetValue(null) ?? t.GetProperty(member).GetValue(null);
+		}
+
+		public static string Temp() => Directory.CreateTempSubdirectory("ralnotix-test-").FullName;
+	}
+}

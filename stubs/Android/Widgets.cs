@@ -45,13 +45,13 @@ namespace Android.Text
 
 	public static class Html
 	{
-		public static ISpanned FromHtml(string source) => new Spanned(Host.Plain(source));
+		public static ISpanned FromHtml(string source) => new Spanned(source);
 
-		sealed class Spanned : ISpanned
+		internal sealed class Spanned : ISpanned
 		{
-			readonly string text;
-			internal Spanned(string text) { this.text = text; }
-			public override string ToString() => text;
+			internal readonly string html;
+			internal Spanned(string html) { this.html = html; }
+			public override string ToString() => Host.Plain(html);
 		}
 	}
 
@@ -95,11 +95,14 @@ namespace Android.Widget
 			get => text;
 			set {
 				text = value ?? "";
+				html = null;
 				TextChanged?.Invoke(this, new TextChangedEventArgs(text));
 			}
 		}
 
-		public Java.Lang.ICharSequence TextFormatted { set => Text = value?.ToString(); }
+		// The HTML of formatted text, so its links can be tapped.
+		internal string html;
+		public Java.Lang.ICharSequence TextFormatted { set { Text = value?.ToString(); html = (value as Android.Text.Html.Spanned)?.html; } }
 	}
 
 	public class EditText : TextView { public EditText(Context context) : base(context) { Clickable = true; } }

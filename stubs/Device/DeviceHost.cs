@@ -111,7 +111,10 @@ namespace RalnoTix.Device
 			if (Modal())
 				return;
 			if (link != null) {
-				((WebView)v).client?.ShouldOverrideUrlLoading((WebView)v, link);
+				if (v is WebView w)
+					w.client?.ShouldOverrideUrlLoading(w, link);
+				else // a TextView's link (LinkMovementMethod) opens outside
+					Host.Start(null, new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
 				return;
 			}
 			var scrim = Scrim(v);
@@ -290,8 +293,8 @@ namespace RalnoTix.Device
 			var v = all.FirstOrDefault(x => x is TextView t && t.Text.Trim() == target.Trim());
 			if (v != null)
 				return v;
-			foreach (var w in all.OfType<WebView>())
-				foreach (Match a in Regex.Matches(w.html ?? "", @"<a\s[^>]*href\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+			foreach (var w in all.Where(x => x is WebView || x is TextView { MovementMethod: not null }))
+				foreach (Match a in Regex.Matches((w as WebView)?.html ?? ((TextView)w).html ?? "", @"<a\s[^>]*href\s*=\s*[""']?([^""'\s>]*)[""']?[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
 					if (Host.Plain(a.Groups[2].Value) == target.Trim()) {
 						link = a.Groups[1].Value;
 						return w;

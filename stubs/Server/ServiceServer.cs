@@ -164,9 +164,12 @@ namespace RalnoTix.Server
         object Subscribe(JObject q)
         {
             var token = (string)q["deviceToken"] ?? "";
+            var type = (int)q["subscriptionType"];
+            // A device that never registered (type 0) cannot subscribe; unsubscribing it has nothing to do.
+            if (type != 0 && !Data.PushSubscriptions.ContainsKey(token))
+                return new { Success = !(bool)q["enabled"] };
             if (!Data.PushSubscriptions.TryGetValue(token, out var types))
                 Data.PushSubscriptions[token] = types = new List<int>();
-            var type = (int)q["subscriptionType"];
             types.Remove(type);
             if ((bool)q["enabled"])
                 types.Add(type);

@@ -128,7 +128,7 @@ namespace RalnoTix.Droid.Activities
             catch { }
             try
             {
-                version.sdkNum = Android.OS.Build.VERSION.Release;
+                version.sdkNum = ((int)Android.OS.Build.VERSION.SdkInt).ToString();
             }
             catch { }
             try

@@ -100,9 +100,9 @@ namespace RalnoTix.Droid.Activities
                     // If the activity's task token is no longer valid, the handler stops before
                     // touching views or the dialog.
                     if (!token.CanExecute())return;
+                    progressDialog.Dismiss();
                     if(!result.Success)
                         notification_news_ToggleButton.Checked = !notification_news_ToggleButton.Checked;
-                    progressDialog.Dismiss();
 
                 };
                 notification_SendReadState_ToggleButton.CheckedChange += async(c,d)=>
@@ -112,9 +112,9 @@ namespace RalnoTix.Droid.Activities
                     var token = ProvideToken();
                     var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,2,notification_SendReadState_ToggleButton.Checked,token);
                     if (!token.CanExecute())return;
+                    progressDialog.Dismiss();
                     if(!result.Success)
                         notification_SendReadState_ToggleButton.Checked = !notification_SendReadState_ToggleButton.Checked;
-                    progressDialog.Dismiss();
 
                 };
                 notification_Invoice_ToggleButton.CheckedChange += async(c,d)=>
@@ -124,9 +124,9 @@ namespace RalnoTix.Droid.Activities
                     var token = ProvideToken();
                     var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,3,notification_Invoice_ToggleButton.Checked,token);
                     if (!token.CanExecute())return;
+                    progressDialog.Dismiss();
                     if(!result.Success)
                         notification_Invoice_ToggleButton.Checked = !notification_Invoice_ToggleButton.Checked;
-                    progressDialog.Dismiss();
 
                 };
                 // Closes the loading dialog opened before GetPushSubscriptions.

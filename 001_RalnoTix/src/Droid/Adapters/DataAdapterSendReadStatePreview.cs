@@ -32,7 +32,7 @@ namespace RalnoTix.Droid.Adapters
 
 			foreach (var line in preview.ToInvoicePreviewLine()) {
 				if (!line.isHeader)
-					addRow(line.Item, line.Quantity.ToString("N2", culture) + " " + line.UnitOfMeasure, line.Price.ToString("N2", culture),
+					addRow(line.Item, line.Quantity.ToString("N2", culture) + " " + line.UnitOfMeasure, line.Price.ToString("N4", culture),
 						line.VAT.ToString("N2", culture) + " %", line.Amount.ToString("N2", culture));
 			}
 

@@ -84,7 +84,7 @@ namespace RalnoTix.Droid
 		/// Defines action for errors that could happen during remote execution. 
 		/// Shows an alert and routes user to log in screen.
 		/// </summary>
-		protected void DefineActionErrorHandler (){
+		protected virtual void DefineActionErrorHandler (){
 			// May be raised off the UI thread, so the alert and navigation run through
 			// RunOnUiThread. A cancelled request shows nothing.
 			error_action = (error_type, cancelation_token) => {

@@ -108,7 +108,7 @@ namespace RalnoTix.Droid
 		}
 
 
-		protected void DefineActionErrorHandler()
+		protected override void DefineActionErrorHandler()
 		{
 			error_action = (error_type, cancelation_token) =>
 			{

@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 
 namespace Android.App
 {
@@ -29,7 +28,7 @@ namespace Android.App
 	public class Application : ContextWrapper
 	{
 		public Application(IntPtr javaReference, JniHandleOwnership transfer) { Host.App = this; }
-		public virtual void OnCreate() { }
+		public void OnCreate() { }
 	}
 
 	public abstract class Service : ContextWrapper { }
@@ -37,11 +36,11 @@ namespace Android.App
 	public class Activity : ContextWrapper
 	{
 		internal bool resumed;
-		readonly FrameLayout content;
+		readonly ViewGroup content;
 
 		public Activity()
 		{
-			content = new FrameLayout(this);
+			content = new ViewGroup(this);
 			Window = new Window(content);
 		}
 
@@ -54,7 +53,6 @@ namespace Android.App
 		protected internal virtual void OnResume() { }
 		protected internal virtual void OnDestroy() { }
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-		public virtual void OnBackPressed() => Finish();
 
 		public void SetContentView(int layoutResID)
 		{
@@ -79,7 +77,7 @@ namespace Android.App
 		internal readonly Activity owner;
 		internal string title, message;
 		internal bool cancelable = true, outside;
-		public Dialog(Context context) { owner = context as Activity; }
+		public Dialog(Context context) { owner = (Activity)context; }
 		public void SetTitle(string title) { this.title = title; }
 		public void SetCancelable(bool flag) { cancelable = flag; }
 		public void SetCanceledOnTouchOutside(bool cancel) { outside = cancel; }
@@ -112,18 +110,6 @@ namespace Android.App
 		internal string title, text;
 		internal Intent intent;
 		internal int id;
-
-		public class Builder : Java.Lang.Object
-		{
-			readonly Notification n = new Notification();
-			public Builder(Context context) { }
-			public Builder SetContentTitle(string title) { n.title = title; return this; }
-			public Builder SetContentText(string text) { n.text = text; return this; }
-			public Builder SetSmallIcon(int icon) => this;
-			public Builder SetAutoCancel(bool autoCancel) => this;
-			public Builder SetContentIntent(PendingIntent intent) { n.intent = intent.intent; return this; }
-			public Notification Build() => n;
-		}
 	}
 
 	public enum PendingIntentFlags { UpdateCurrent = 0x8000000 }

@@ -6,17 +6,15 @@ using System.Text.Json;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
-using Android.Views;
 
 namespace Java.Lang
 {
 	public class Object { }
-	public interface ICharSequence { }
 }
 
 namespace Android.Runtime
 {
-	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef = 2 }
+	public enum JniHandleOwnership { DoNotTransfer }
 
 	[AttributeUsage(AttributeTargets.Assembly)]
 	public sealed class ResourceDesignerAttribute : Attribute
@@ -29,7 +27,7 @@ namespace Android.Runtime
 
 namespace Android.Content.PM
 {
-	public enum LaunchMode { Multiple, SingleTop }
+	public enum LaunchMode { SingleTop = 1 }
 }
 
 namespace Android.Content.Res
@@ -48,7 +46,7 @@ namespace Android.Content.Res
 		public Util.DisplayMetrics DisplayMetrics { get; } = new Util.DisplayMetrics();
 		public string GetString(int id) => Host.Value(id, "string");
 		public Color GetColor(int id) => Color.ParseColor(Host.Value(id, "color"));
-		public Drawable GetDrawable(int id) => new Drawable { name = Host.Name(id) ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x")) };
+		public Drawable GetDrawable(int id) => new Drawable { name = Host.Name(id) ?? throw Host.Missing(id) };
 		public int GetIdentifier(string name, string defType, string defPackage) => defPackage == Host.Package ? Host.Id(defType, name) : 0;
 
 		public class NotFoundException : Exception
@@ -64,15 +62,15 @@ namespace Android.Content
 	{
 		internal readonly int gen = Host.Gen;
 		public const string ConnectivityService = "connectivity", NotificationService = "notification";
-		public virtual Context ApplicationContext => Host.App;
-		public virtual Res.Resources Resources { get; } = new Res.Resources();
-		public virtual string PackageName => Host.Package;
+		public Context ApplicationContext => Host.App;
+		public Res.Resources Resources { get; } = new Res.Resources();
+		public string PackageName => Host.Package;
 		public string GetString(int resId) => Resources.GetString(resId);
-		public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => Host.Prefs(name);
-		public virtual void StartActivity(Intent intent) => Host.Start(this, intent);
+		public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => Host.Prefs(name);
+		public void StartActivity(Intent intent) => Host.Start(this, intent);
 		public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
-		public virtual Java.Lang.Object GetSystemService(string name) =>
+		public Java.Lang.Object GetSystemService(string name) =>
 			name == ConnectivityService ? new Net.ConnectivityManager() :
 			name == NotificationService ? new App.NotificationManager() : (Java.Lang.Object)null;
 	}
@@ -114,7 +112,6 @@ namespace Android.Content
 
 		public string Action { get; }
 		public Net.Uri Data { get; private set; }
-		public string Type { get; private set; }
 		public ActivityFlags Flags { get; private set; }
 
 		public Intent PutExtra(string name, string value) => Put(name, value);
@@ -122,10 +119,10 @@ namespace Android.Content
 		Intent Put(string name, object value) { extras[name] = value; return this; }
 
 		public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
-		public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
+		public int GetIntExtra(string name, int defaultValue) => defaultValue;
 		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 		public Intent SetData(Net.Uri data) { Data = data; return this; }
-		public Intent SetType(string type) { Type = type; return this; }
+		public Intent SetType(string type) => this;
 	}
 
 	public interface ISharedPreferences
@@ -176,7 +173,6 @@ namespace Android.OS
 		public static class VERSION
 		{
 			public static string Codename => "REL";
-			public static string Release => "10";
 			public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
 		}
 	}
@@ -219,13 +215,10 @@ namespace Android.Util
 
 	public enum ComplexUnitType { Dip = 1 }
 
-	public class DisplayMetrics
-	{
-		public float Density => 2f;
-	}
+	public class DisplayMetrics { }
 
 	public static class TypedValue
 	{
-		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value * metrics.Density;
+		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value * 2f;
 	}
 }

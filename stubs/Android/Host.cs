@@ -27,7 +27,7 @@ namespace Android.Runtime
 		internal static readonly List<Activity> Stack = new List<Activity>();
 		internal static readonly List<Dialog> Dialogs = new List<Dialog>();
 		internal static readonly List<Notification> Notifications = new List<Notification>();
-		internal static readonly List<string> Outside = new List<string>(), Errors = new List<string>();
+		internal static readonly List<string> Outside = new List<string>();
 		static Dictionary<int, string> names;
 		static Dictionary<string, int> ids;
 		static Dictionary<string, string> files, values;
@@ -68,7 +68,7 @@ namespace Android.Runtime
 			lock (gate) {
 				Gen++;
 				looper = null; queue.Clear(); http = 0; pending.Clear(); waiting.Clear();
-				Stack.Clear(); Dialogs.Clear(); Notifications.Clear(); Outside.Clear(); Errors.Clear();
+				Stack.Clear(); Dialogs.Clear(); Notifications.Clear(); Outside.Clear();
 				App = null; AppAssembly = null;
 				Monitor.PulseAll(gate);
 			}
@@ -88,16 +88,10 @@ namespace Android.Runtime
 			return Regex.Replace(v, @"\\(.)", x => x.Groups[1].Value == "n" ? "\n" : x.Groups[1].Value);
 		}
 
-		internal static string Name(int id) => names != null && names.TryGetValue(id, out var n) ? n : null;
+		internal static string Name(int id) => names.TryGetValue(id, out var n) ? n : null;
 		internal static int Id(string type, string name) => ids.TryGetValue(type + "/" + name, out var v) ? v : 0;
-
-		internal static string Value(int id, string type)
-		{
-			var n = Name(id);
-			if (n == null || !n.StartsWith(type + "/") || !values.TryGetValue(n, out var v))
-				throw new Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
-			return v;
-		}
+		internal static Exception Missing(int id) => new Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
+		internal static string Value(int id, string type) => Name(id) is string n && n.StartsWith(type + "/") && values.TryGetValue(n, out var v) ? v : throw Missing(id);
 
 		// A reference like "@string/x" is resolved, anything else is literal text.
 		internal static string Text(string v) => v == null || !v.StartsWith("@string/") ? v
@@ -105,7 +99,7 @@ namespace Android.Runtime
 
 		internal static XElement Layout(int id)
 		{
-			var n = Name(id) ?? throw new Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
+			var n = Name(id) ?? throw Missing(id);
 			var key = Large && files.ContainsKey("layout-large/" + n.Substring(7)) ? "layout-large/" + n.Substring(7) : n;
 			lock (layouts) {
 				if (!layouts.TryGetValue(key, out var x))
@@ -127,7 +121,6 @@ namespace Android.Runtime
 		{
 			if (e is TargetInvocationException && e.InnerException != null)
 				e = e.InnerException;
-			lock (gate) Errors.Add(e.GetType().Name + ": " + e.Message);
 			Console.Error.WriteLine("E/AndroidRuntime: " + e);
 		}
 
@@ -257,7 +250,7 @@ namespace Android.Runtime
 				Touch();
 				return;
 			}
-			var at = t.GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute();
+			var at = t.GetCustomAttribute<ActivityAttribute>();
 			bool single = at.LaunchMode == LaunchMode.SingleTop;
 			int k;
 			lock (gate)
@@ -283,7 +276,7 @@ namespace Android.Runtime
 			n.OnCreate(null);
 			if (Top == n)
 				Resume(n);
-			if (old != null && Stack.Contains(n) && Stack.Contains(old) && (old.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory ?? false))
+			if (old != null && Stack.Contains(n) && Stack.Contains(old) && old.GetType().GetCustomAttribute<ActivityAttribute>().NoHistory)
 				Destroy(old);
 		}
 
@@ -331,12 +324,12 @@ namespace Android.Runtime
 
 		internal static void Show(Dialog d, bool show)
 		{
-			if (d.owner != null && d.owner.gen != Gen)
+			if (d.owner.gen != Gen)
 				return;
 			Run(() => {
 				lock (gate) {
 					Dialogs.Remove(d);
-					if (show && (d.owner == null || Stack.Contains(d.owner)))
+					if (show && Stack.Contains(d.owner))
 						Dialogs.Add(d);
 				}
 				Touch();

@@ -2,7 +2,6 @@
 using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
-using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Support.V4.Widget;
 using Android.Webkit;
@@ -30,17 +29,12 @@ namespace Android.Views
 
 		View Build(XElement e)
 		{
+			if (e.Name.LocalName == "include")
+				return Build(Host.Layout(Host.Id("layout", ((string)e.Attribute("layout")).Substring(8))));
 			string A(string name) => (string)e.Attribute(Host.A + name);
-			if (e.Name.LocalName == "include") {
-				var inc = Build(Host.Layout(Host.Id("layout", ((string)e.Attribute("layout")).Substring(8))));
-				Apply(inc, A("id"), A("visibility"));
-				return inc;
-			}
-			var tag = e.Name.LocalName.Split('.').Last();
-			View v = tag switch {
+			View v = e.Name.LocalName.Split('.').Last() switch {
 				"LinearLayout" => new LinearLayout(context),
 				"RelativeLayout" => new RelativeLayout(context),
-				"FrameLayout" => new FrameLayout(context),
 				"ScrollView" => new ScrollView(context),
 				"DrawerLayout" => new DrawerLayout(context),
 				"ListView" => new ListView(context),
@@ -53,33 +47,21 @@ namespace Android.Views
 				"ImageView" => new ImageView(context),
 				"ProgressBar" => new ProgressBar(context),
 				"WebView" => new WebView(context),
-				_ => e.HasElements ? new ViewGroup(context) : new View(context)
+				_ => new ViewGroup(context)
 			};
-			Apply(v, A("id"), A("visibility"));
-			if (A("enabled") != null)
-				v.Enabled = A("enabled") == "true";
-			if (A("clickable") != null)
-				v.Clickable = A("clickable") == "true";
+			var id = A("id");
+			if (id != null)
+				v.Id = Host.Id("id", id.Substring(id.IndexOf('/') + 1));
+			if (A("visibility") == "gone")
+				v.Visibility = ViewStates.Gone;
 			if (v is TextView t) {
 				t.Text = Host.Text(A("text"));
 				t.Hint = Host.Text(A("hint"));
 			}
-			if (v is CompoundButton c)
-				c.Checked = A("checked") == "true";
-			if (v is ImageView i && A("src") != null)
-				i.SetImageDrawable(new Drawable { name = A("src").Substring(1) });
 			if (v is ViewGroup g)
 				foreach (var k in e.Elements())
 					g.AddView(Build(k));
 			return v;
-		}
-
-		static void Apply(View v, string id, string visibility)
-		{
-			if (id != null)
-				v.Id = Host.Id("id", id.Substring(id.IndexOf('/') + 1));
-			if (visibility != null)
-				v.Visibility = visibility == "gone" ? ViewStates.Gone : visibility == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
 		}
 	}
 }

@@ -48,8 +48,7 @@ namespace PushSharp.Client
 		{
 			if (GetRegistrationId(context) == "")
 				System.IO.File.WriteAllText(File, "APA91b" + Guid.NewGuid().ToString("N"));
-			var id = GetRegistrationId(context);
-			PushHandlerServiceBase.Registered(id, true);
+			PushHandlerServiceBase.Registered(GetRegistrationId(context), true);
 		}
 
 		public static string GetRegistrationId(Context context) => System.IO.File.Exists(File) ? System.IO.File.ReadAllText(File) : "";
@@ -84,7 +83,7 @@ namespace PushSharp.Client
 
 		internal static void Registered(string id, bool on) => Deliver(s => { if (on) s.OnRegistered(Host.App, id); else s.OnUnRegistered(Host.App, id); });
 
-		internal static void Message(string type, string message) =>
-			Deliver(s => s.OnMessage(Host.App, new Intent("com.google.android.c2dm.intent.RECEIVE").PutExtra("notification_type", type).PutExtra("message", message)));
+		internal static void Message(string type) =>
+			Deliver(s => s.OnMessage(Host.App, new Intent("com.google.android.c2dm.intent.RECEIVE").PutExtra("notification_type", type)));
 	}
 }

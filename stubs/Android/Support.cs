@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Content;
-using Android.Runtime;
 using Android.Support.V4.Widget;
 using Android.Views;
 
@@ -13,12 +12,11 @@ namespace Android.Support.V4.Widget
 	public class DrawerLayout : ViewGroup
 	{
 		readonly HashSet<View> open = new HashSet<View>();
-		IDrawerListener listener;
+		App.ActionBarDrawerToggle listener;
 		public DrawerLayout(Context context) : base(context) { }
 		public void SetDrawerShadow(int shadowDrawable, int gravity) { }
-		public void SetDrawerListener(IDrawerListener listener) { this.listener = listener; }
-		internal bool Opened(View drawer) { lock (open) return open.Contains(drawer); }
-		public bool IsDrawerOpen(View drawer) => Opened(drawer);
+		public void SetDrawerListener(App.ActionBarDrawerToggle listener) { this.listener = listener; }
+		public bool IsDrawerOpen(View drawer) { lock (open) return open.Contains(drawer); }
 
 		public void OpenDrawer(View drawer)
 		{
@@ -43,34 +41,31 @@ namespace Android.Support.V4.Widget
 			foreach (var d in all)
 				CloseDrawer(d);
 		}
-
-		public interface IDrawerListener
-		{
-			void OnDrawerClosed(View drawerView);
-			void OnDrawerOpened(View drawerView);
-			void OnDrawerSlide(View drawerView, float slideOffset);
-			void OnDrawerStateChanged(int newState);
-		}
 	}
 }
 
 namespace Android.Support.V4.App
 {
-	public class ActionBarDrawerToggle : Java.Lang.Object, DrawerLayout.IDrawerListener
+	public class ActionBarDrawerToggle : Java.Lang.Object
 	{
 		public ActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, int drawerImageRes, int openDrawerContentDescRes, int closeDrawerContentDescRes) { }
 		public virtual void OnDrawerClosed(View drawerView) { }
 		public virtual void OnDrawerOpened(View drawerView) { }
-		public virtual void OnDrawerSlide(View drawerView, float slideOffset) { }
-		public virtual void OnDrawerStateChanged(int newState) { }
 		public void SyncState() { }
 	}
 
 	public class NotificationCompat
 	{
-		public class Builder : Notification.Builder
+		public class Builder : Java.Lang.Object
 		{
-			public Builder(Context context) : base(context) { }
+			readonly Notification n = new Notification();
+			public Builder(Context context) { }
+			public Builder SetContentTitle(string title) { n.title = title; return this; }
+			public Builder SetContentText(string text) { n.text = text; return this; }
+			public Builder SetSmallIcon(int icon) => this;
+			public Builder SetAutoCancel(bool autoCancel) => this;
+			public Builder SetContentIntent(PendingIntent intent) { n.intent = intent.intent; return this; }
+			public Notification Build() => n;
 		}
 	}
 }

@@ -9,7 +9,7 @@ using Android.Runtime;
 
 namespace Android.Views
 {
-	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+	public enum ViewStates { Visible = 0, Gone = 8 }
 	public enum MotionEventActions { Down, Up, Move, Cancel, Outside }
 	public enum GravityFlags { Start = 8388611 }
 
@@ -61,21 +61,15 @@ namespace Android.Views
 			PerformClick();
 		}
 
-		public bool PerformClick()
-		{
-			Click?.Invoke(this, EventArgs.Empty);
-			return Click != null;
-		}
+		public void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
 
-		public View FindViewById(int id) => id == -1 ? null : Find(id);
+		public View FindViewById(int id) => Id == id ? this : Kids.Select(k => k.FindViewById(id)).FirstOrDefault(v => v != null);
 		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
-		internal View Find(int id) => Id == id ? this : Kids.Select(k => k.Find(id)).FirstOrDefault(v => v != null);
 
-		public bool Post(Action action)
+		public void Post(Action action)
 		{
-			if (Context == null || Context.gen == Host.Gen)
+			if (Context.gen == Host.Gen)
 				Host.Post(action);
-			return true;
 		}
 
 		public void SetBackgroundColor(Color color) { }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using Android.Content;
-using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Text;
@@ -13,14 +12,13 @@ namespace Android.Graphics
 {
 	public struct Color
 	{
-		readonly uint argb;
-		Color(uint argb) { this.argb = argb; }
-		public static Color Transparent => new Color(0);
+		public static Color Transparent => default;
 
+		// The app's views draw nothing, so only the check that the string is a colour remains.
 		public static Color ParseColor(string colorString)
 		{
-			var h = colorString.TrimStart('#');
-			return new Color(Convert.ToUInt32(h, 16) | (h.Length == 6 ? 0xFF000000 : 0));
+			Convert.ToUInt32(colorString.TrimStart('#'), 16);
+			return default;
 		}
 	}
 
@@ -41,7 +39,7 @@ namespace Android.Graphics.Drawables
 
 namespace Android.Text
 {
-	public interface ISpanned : Java.Lang.ICharSequence { }
+	public interface ISpanned { }
 
 	public static class Html
 	{
@@ -54,27 +52,19 @@ namespace Android.Text
 			public override string ToString() => Host.Plain(html);
 		}
 	}
-
-	public class TextChangedEventArgs : EventArgs
-	{
-		internal TextChangedEventArgs(IEnumerable<char> text) { Text = text; }
-		public IEnumerable<char> Text { get; }
-	}
 }
 
 namespace Android.Text.Method
 {
-	public interface IMovementMethod { }
-	public class LinkMovementMethod : Java.Lang.Object, IMovementMethod { }
+	public class LinkMovementMethod : Java.Lang.Object { }
 }
 
 namespace Android.Widget
 {
 	public class LinearLayout : ViewGroup { public LinearLayout(Context context) : base(context) { } }
 	public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
-	public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
 
-	public class ScrollView : FrameLayout
+	public class ScrollView : ViewGroup
 	{
 		public ScrollView(Context context) : base(context) { }
 		public int ScrollY { get; private set; }
@@ -85,10 +75,10 @@ namespace Android.Widget
 	{
 		string text = "";
 		public TextView(Context context) : base(context) { }
-		public event EventHandler<TextChangedEventArgs> TextChanged;
+		public event EventHandler TextChanged;
 		public string Hint { get; set; }
 		public float TextSize { get; set; }
-		public IMovementMethod MovementMethod { get; set; }
+		public LinkMovementMethod MovementMethod { get; set; }
 
 		public string Text
 		{
@@ -96,13 +86,13 @@ namespace Android.Widget
 			set {
 				text = value ?? "";
 				html = null;
-				TextChanged?.Invoke(this, new TextChangedEventArgs(text));
+				TextChanged?.Invoke(this, EventArgs.Empty);
 			}
 		}
 
 		// The HTML of formatted text, so its links can be tapped.
 		internal string html;
-		public Java.Lang.ICharSequence TextFormatted { set { Text = value?.ToString(); html = (value as Android.Text.Html.Spanned)?.html; } }
+		public ISpanned TextFormatted { set { Text = value.ToString(); html = ((Html.Spanned)value).html; } }
 	}
 
 	public class EditText : TextView { public EditText(Context context) : base(context) { Clickable = true; } }
@@ -112,7 +102,7 @@ namespace Android.Widget
 	{
 		bool on;
 		protected CompoundButton(Context context) : base(context) { }
-		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+		public event EventHandler CheckedChange;
 
 		public bool Checked
 		{
@@ -121,11 +111,9 @@ namespace Android.Widget
 				if (on == value)
 					return;
 				on = value;
-				CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
+				CheckedChange?.Invoke(this, EventArgs.Empty);
 			}
 		}
-
-		public class CheckedChangeEventArgs : EventArgs { }
 	}
 
 	public class CheckBox : CompoundButton { public CheckBox(Context context) : base(context) { } }
@@ -163,7 +151,6 @@ namespace Android.Widget
 
 		public BaseAdapter Adapter
 		{
-			get => adapter;
 			set {
 				adapter = value;
 				RemoveAllViews();

@@ -17,7 +17,6 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using PushSharp.Client;
-using RalnoTix.Server;
 
 namespace RalnoTix.Device
 {
@@ -32,13 +31,12 @@ namespace RalnoTix.Device
 	/// <summary>
 	/// Every input runs on the app's looper and returns once the app has settled. A view is named by its
 	/// text or by "#id" / "#id:N" (N counts from 1 among the visible views with that id).
-	/// Without ServiceUrl the device starts its own server; without DataDir it uses a fresh folder.
+	/// Without DataDir it uses a fresh folder.
 	/// </summary>
 	public sealed class DeviceHost : IDisposable
 	{
 		const int Quiet = 300;
 		AssemblyLoadContext context;
-		ServiceServer server;
 		string ownData;
 
 		public static DeviceHost Boot(DeviceOptions o)
@@ -46,19 +44,16 @@ namespace RalnoTix.Device
 			var d = new DeviceHost();
 			var data = Path.GetFullPath(o.DataDir ?? (d.ownData = Directory.CreateTempSubdirectory("ralnotix-").FullName));
 			Directory.CreateDirectory(data);
-			if (o.ServiceUrl == null)
-				d.server = ServiceServer.Start();
-			Environment.SetEnvironmentVariable("RALNOTIX_SERVICE_URL", o.ServiceUrl ?? d.server.Url);
+			Environment.SetEnvironmentVariable("RALNOTIX_SERVICE_URL", o.ServiceUrl);
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", data);
 			d.context = new AssemblyLoadContext("RalnoTix.Droid", true);
 			var app = d.context.LoadFromAssemblyPath(Path.Combine(Path.GetDirectoryName(typeof(DeviceHost).Assembly.Location), "RalnoTix.Droid.dll"));
 			d.App = app;
 			Host.Boot(app, o.Large, data);
 			d.Do(() => {
-				var type = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
-				Activator.CreateInstance(type, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+				Activator.CreateInstance(app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 				if (o.PushType != null)
-					PushHandlerServiceBase.Message(o.PushType, null);
+					PushHandlerServiceBase.Message(o.PushType);
 				else
 					Host.Start(null, new Intent(Host.App, app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)));
 			});
@@ -69,7 +64,6 @@ namespace RalnoTix.Device
 		{
 			Host.Shutdown();
 			context.Unload();
-			server?.Dispose();
 			if (ownData != null)
 				try { Directory.Delete(ownData, true); } catch (IOException) { }
 		}
@@ -80,20 +74,9 @@ namespace RalnoTix.Device
 		public string Title => Host.Top?.Title;
 		public IReadOnlyList<(string Title, string Message)> Dialogs { get { lock (Host.gate) return Host.Dialogs.Select(x => (x.title, x.message)).ToList(); } }
 		public IReadOnlyList<string> Outside { get { lock (Host.gate) return Host.Outside.ToList(); } }
-		/// <summary>Exceptions the app let through (on Android: a crash), as "Type: message".</summary>
-		public IReadOnlyList<string> Errors { get { lock (Host.gate) return Host.Errors.ToList(); } }
 		public bool ScreenHas(string text) => Screen().Contains(text);
 
-		public bool Settle(int timeoutMs = 30000)
-		{
-			var end = Environment.TickCount64 + timeoutMs;
-			while (!Host.Settled(Quiet)) {
-				if (Environment.TickCount64 > end)
-					return false;
-				Host.Wait(50);
-			}
-			return true;
-		}
+		public void Settle() => WaitFor(() => Host.Settled(Quiet), 30000);
 
 		public bool WaitFor(Func<bool> cond, int ms = 10000)
 		{
@@ -134,7 +117,7 @@ namespace RalnoTix.Device
 		});
 
 		public void Type(string id, string text) => Do(() => {
-			if (!(Find(id.StartsWith("#") ? id : "#" + id, out _) is EditText e))
+			if (!(Find(id, out _) is EditText e))
 				throw new DeviceException(id + " is not an input");
 			if (!e.Enabled)
 				throw new DeviceException(id + " is disabled");
@@ -157,15 +140,15 @@ namespace RalnoTix.Device
 				if (d.cancelable)
 					d.Dismiss();
 			} else if (top != null) {
-				var drawers = Visible(top.Window.DecorView).OfType<DrawerLayout>().Where(x => x.Kids.Skip(1).Any(x.Opened)).ToList();
+				var drawers = Visible(top.Window.DecorView).OfType<DrawerLayout>().Where(x => x.Kids.Skip(1).Any(x.IsDrawerOpen)).ToList();
 				if (drawers.Count > 0)
 					drawers.ForEach(x => x.CloseAll());
 				else
-					top.OnBackPressed();
+					top.Finish();
 			}
 		});
 
-		public void Push(string type, string message = null) => Do(() => PushHandlerServiceBase.Message(type, message));
+		public void Push(string type) => Do(() => PushHandlerServiceBase.Message(type));
 
 		public void OpenNotification() => Do(() => {
 			Notification n;
@@ -203,7 +186,7 @@ namespace RalnoTix.Device
 				sb.Append(' ', depth++ * 2).AppendLine(line);
 			var kids = v.Kids;
 			for (int i = 0; i < kids.Length; i++) {
-				var label = v is DrawerLayout d && i > 0 ? (d.Opened(kids[i]) ? "drawer:" : null) : v is AdapterView ? "[" + (i + 1) + "]" : "";
+				var label = v is DrawerLayout d && i > 0 ? (d.IsDrawerOpen(kids[i]) ? "drawer:" : null) : v is AdapterView ? "[" + (i + 1) + "]" : "";
 				if (label == "")
 					Print(sb, kids[i], depth);
 				else if (label != null && kids[i].Visibility == ViewStates.Visible) {
@@ -216,7 +199,7 @@ namespace RalnoTix.Device
 		static string Describe(View v)
 		{
 			var id = v.Id == -1 ? null : Host.Name(v.Id)?.Substring(3);
-			var text = v is TextView t ? t.Text : v is WebView w && w.html != null ? Host.Plain(w.html) : "";
+			var text = v is TextView t ? t.Text : v is WebView w ? Host.Plain(w.html) : "";
 			if (id == null && text == "")
 				return null;
 			var s = v.GetType().Name + (id == null ? "" : " #" + id);
@@ -265,7 +248,7 @@ namespace RalnoTix.Device
 			yield return v;
 			var kids = v.Kids;
 			for (int i = 0; i < kids.Length; i++)
-				if (!(v is DrawerLayout d) || i == 0 || d.Opened(kids[i]))
+				if (!(v is DrawerLayout d) || i == 0 || d.IsDrawerOpen(kids[i]))
 					foreach (var k in Visible(kids[i]))
 						yield return k;
 		}
@@ -274,7 +257,7 @@ namespace RalnoTix.Device
 		static DrawerLayout Scrim(View v)
 		{
 			for (var c = v; c.parent != null; c = c.parent)
-				if (c.parent is DrawerLayout d && d.Kids.FirstOrDefault() == c && d.Kids.Skip(1).Any(d.Opened))
+				if (c.parent is DrawerLayout d && d.Kids.FirstOrDefault() == c && d.Kids.Skip(1).Any(d.IsDrawerOpen))
 					return d;
 			return null;
 		}

@@ -12,10 +12,10 @@ namespace RalnoTix.Server
         public string TermsAndConditionsLink;
         /// <summary>Per tariff: PLIN, VT, MT, ET.</summary>
         public Dictionary<string, Tariff> Prices;
-        public List<Dictionary<string, string>> NewsLetter = new List<Dictionary<string, string>>();
+        public List<Dictionary<string, string>> NewsLetter;
         /// <summary>Device token to enabled subscription types (0 = device registered).</summary>
-        public Dictionary<string, List<int>> PushSubscriptions = new Dictionary<string, List<int>>();
-        public List<Dictionary<string, string>> Complaints = new List<Dictionary<string, string>>();
+        public Dictionary<string, List<int>> PushSubscriptions;
+        public List<Dictionary<string, string>> Complaints;
     }
 
     public sealed class User

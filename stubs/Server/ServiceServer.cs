@@ -34,10 +34,9 @@ namespace RalnoTix.Server
             listener.BeginGetContext(OnContext, null);
         }
 
-        public static ServiceServer Start(string dataFile = null)
+        public static ServiceServer Start()
         {
-            dataFile = dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(ServiceServer).Assembly.Location), "seed.json");
-            var data = JsonConvert.DeserializeObject<ServiceData>(File.ReadAllText(dataFile));
+            var data = JsonConvert.DeserializeObject<ServiceData>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(ServiceServer).Assembly.Location), "seed.json")));
             for (int attempt = 0; ; attempt++)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);

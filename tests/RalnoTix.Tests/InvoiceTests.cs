@@ -36,13 +36,11 @@ namespace RalnoTix.Tests
 			d.Back();
 			d.Type("#tf_cause", "Napačen znesek");
 			d.Tap("#btn_submit");
-			Assert.True(d.WaitFor(() => d.Dialogs.Count > 0), d.Screen());
-			Assert.Equal(("Uspešno", "Reklamacija je poslana."), d.Dialogs.Single());
+			d.Shows("Uspešno", "Reklamacija je poslana.");
 			lock (server.Data) {
 				var c = server.Data.Complaints.Single();
 				Assert.Equal("ana 1000123 RA-10003 ana.novak@example.si Napačen znesek Prosim za preverbo.", string.Join(" ", c["UserName"], c["SuplayPoint"], c["DocumentNo"], c["EmailAddress"], c["Cause"], c["Message"]));
 			}
-			d.Back();
 			d.Back();
 			d.Back();
 			Assert.Equal("ActivityInvoices", d.TopActivity);

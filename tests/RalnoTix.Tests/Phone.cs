@@ -33,6 +33,14 @@ namespace RalnoTix.Tests
 			Assert.True(d.WaitFor(() => d.TopActivity == "ActivityHome"), d.Screen());
 		}
 
+		/// <summary>Waits for the alert, checks it and closes it.</summary>
+		public static void Shows(this DeviceHost d, string title, string message)
+		{
+			Assert.True(d.WaitFor(() => d.Dialogs.Count > 0), d.Screen());
+			Assert.Equal((title, message), d.Dialogs.Single());
+			d.Back();
+		}
+
 		/// <summary>A static of the app as the device loaded it, e.g. ("RalnoTix.Droid.Activities.Global", "chartHtml").</summary>
 		public static object Static(this DeviceHost d, string type, string member)
 		{

@@ -19,13 +19,6 @@ namespace RalnoTix.Tests
 			Assert.Equal("ActivitySendReadState", d.TopActivity);
 		}
 
-		static void Shows(DeviceHost d, string title, string message)
-		{
-			Assert.True(d.WaitFor(() => d.Dialogs.Count > 0), d.Screen());
-			Assert.Equal((title, message), d.Dialogs.Single());
-			d.Back();
-		}
-
 		[Fact]
 		public void RowsFollowTheMeterAndAnAcceptedReadingShowsItsPricedPreview()
 		{
@@ -39,18 +32,18 @@ namespace RalnoTix.Tests
 			Assert.Contains("#send_state_label \"Poraba VT\"\n    TextView #send_state_current \"45210\"\n    EditText #send_state_new \"\" (Vpišite stanje VT)", s);
 			Assert.Contains("#send_state_label \"Poraba Mt\"\n    TextView #send_state_current \"23870\"\n    EditText #send_state_new \"\" (Vpišite stanje MT)", s);
 			d.Tap("#send_state_info:2");
-			Shows(d, "Informacija", "Nižja tarifa (MT) velja ponoči med 22. in 6. uro ter ob vikendih in praznikih.");
+			d.Shows("Informacija", "Nižja tarifa (MT) velja ponoči med 22. in 6. uro ter ob vikendih in praznikih.");
 			d.Tap("#submitButton_top");
-			Shows(d, "Stanje!", "Prosimo vnesite stanje!");
+			d.Shows("Stanje!", "Prosimo vnesite stanje!");
 
 			d.Type("#send_state_new:1", "45000");
 			d.Type("#send_state_new:2", "23920");
 			d.Tap("#submitButton_bottom");
-			Shows(d, "Napaka", "Novo stanje VT (45000) ne sme biti nižje od trenutnega stanja (45210).");
+			d.Shows("Napaka", "Novo stanje VT (45000) ne sme biti nižje od trenutnega stanja (45210).");
 			Assert.DoesNotContain("#preview_amount", d.Screen());
 			d.Type("#send_state_new:1", "45310");
 			d.Tap("#submitButton_top");
-			Shows(d, "Hvala", "Stanje je poslano.");
+			d.Shows("Hvala", "Stanje je poslano.");
 			s = d.Screen();
 			Assert.Contains("\"Električna energija VT\"\n    TextView #preview_quantity \"100,00 kWh\"\n    TextView #preview_price \"0,1390\"\n    TextView #preview_vat \"22,00 %\"\n    TextView #preview_amount \"13,90\"", s);
 			Assert.Contains("\"Električna energija MT\"\n    TextView #preview_quantity \"50,00 kWh\"\n    TextView #preview_price \"0,0990\"\n    TextView #preview_vat \"22,00 %\"\n    TextView #preview_amount \"4,95\"", s);
@@ -67,7 +60,7 @@ namespace RalnoTix.Tests
 			Assert.Equal(1, Count(s, "#send_state_label"));
 			Assert.Contains("#send_state_label \"Plin\"\n    TextView #send_state_current \"12345\"\n    EditText #send_state_new \"\" (Vpišite stanje plinomera)", s);
 			d.Tap("#send_state_info");
-			Shows(d, "Informacija", "Stanje plinomera odčitajte na črnih številkah pred decimalno vejico.");
+			d.Shows("Informacija", "Stanje plinomera odčitajte na črnih številkah pred decimalno vejico.");
 
 			Open(d, "4000789");
 			s = d.Screen();
@@ -75,7 +68,7 @@ namespace RalnoTix.Tests
 			Assert.Equal(1, Count(s, "#send_state_label"));
 			Assert.Contains("#send_state_label \"Poraba ET\"\n    TextView #send_state_current \"31560\"\n    EditText #send_state_new \"\" (Vpišite stanje ET)", s);
 			d.Tap("#send_state_info");
-			Shows(d, "Informacija", "Enotna tarifa (ET) velja ves dan.");
+			d.Shows("Informacija", "Enotna tarifa (ET) velja ves dan.");
 		}
 
 		[Fact]
@@ -87,7 +80,7 @@ namespace RalnoTix.Tests
 			d.Tap("Sporočanje stanja");
 			d.Type("#send_state_new:1", "45310");
 			d.Tap("#submitButton_top");
-			Shows(d, "Napaka", "Novo stanje MT (0) ne sme biti nižje od trenutnega stanja (23870).");
+			d.Shows("Napaka", "Novo stanje MT (0) ne sme biti nižje od trenutnega stanja (23870).");
 			SupplyPoint sp;
 			lock (server.Data) {
 				sp = server.Data.Users[0].SupplyPoints.Single(p => p.CustomerNo == "2000456");
@@ -95,7 +88,7 @@ namespace RalnoTix.Tests
 			}
 			d.Type("#send_state_new:2", "23920");
 			d.Tap("#submitButton_top");
-			Shows(d, "Napaka", "Oddaja stanja za to odjemno mesto trenutno ni mogoča.");
+			d.Shows("Napaka", "Oddaja stanja za to odjemno mesto trenutno ni mogoča.");
 			Assert.DoesNotContain("#preview_amount", d.Screen());
 			lock (server.Data)
 				Assert.Equal((45210m, 23870m, false), (sp.State["VT"], sp.State["MT"], sp.StateSent));

@@ -14,7 +14,7 @@ namespace RalnoTix.Tests
 			Assert.Equal("Moj Gartaro", d.Title);
 			foreach (var tile in new[] { "E-novice", "Kontakt", "O nas", "Sporočanje stanja", "Računi", "Poraba", "Obvestila", "Profil", "Nastavitve" })
 				Assert.Contains("\"" + tile + "\"", screen);
-			Assert.Equal(6, screen.Split("#image_lock").Length - 1);
+			Assert.Equal(6, SignInTests.Locks(d));
 
 			d.Tap("Računi");
 			Assert.Equal("ActivityLogin", d.TopActivity);

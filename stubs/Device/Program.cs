@@ -1,5 +1,6 @@
 // Stands in for launching the app on a device: the start command, booting the app against the server replacement and taking one command a line.
 using System;
+using System.IO;
 using RalnoTix.Device;
 using RalnoTix.Server;
 
@@ -10,7 +11,7 @@ for (int i = 0; i < args.Length; i++)
 		case "--data": o.DataDir = args[++i]; break;
 		case "--push": o.PushType = args[++i]; break;
 	}
-using var server = ServiceServer.Start();
+using var server = ServiceServer.Start(o.DataDir == null ? null : Path.Combine(Directory.CreateDirectory(o.DataDir).FullName, "service.json"));
 o.ServiceUrl = server.Url;
 using var device = DeviceHost.Boot(o);
 Console.WriteLine(device.Screen());

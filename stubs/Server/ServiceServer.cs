@@ -21,22 +21,28 @@ namespace RalnoTix.Server
 
         readonly HttpListener listener;
         readonly Dictionary<string, User> sessions = new Dictionary<string, User>();
+        readonly string dataFile;
+        string saved;
 
         public string Url { get; }
         /// <summary>The kept state; lock it while reading from another thread.</summary>
         public ServiceData Data { get; }
 
-        ServiceServer(HttpListener listener, ServiceData data, string url)
+        ServiceServer(HttpListener listener, ServiceData data, string url, string dataFile)
         {
             this.listener = listener;
             Data = data;
             Url = url;
+            this.dataFile = dataFile;
+            saved = JsonConvert.SerializeObject(data);
             listener.BeginGetContext(OnContext, null);
         }
 
-        public static ServiceServer Start()
+        /// <summary>With dataFile, starts from that file where it exists and writes it after each change.</summary>
+        public static ServiceServer Start(string dataFile = null)
         {
-            var data = JsonConvert.DeserializeObject<ServiceData>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(ServiceServer).Assembly.Location), "seed.json")));
+            var from = dataFile != null && File.Exists(dataFile) ? dataFile : Path.Combine(Path.GetDirectoryName(typeof(ServiceServer).Assembly.Location), "seed.json");
+            var data = JsonConvert.DeserializeObject<ServiceData>(File.ReadAllText(from));
             for (int attempt = 0; ; attempt++)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -48,7 +54,7 @@ namespace RalnoTix.Server
                 try
                 {
                     listener.Start();
-                    return new ServiceServer(listener, data, url);
+                    return new ServiceServer(listener, data, url, dataFile);
                 }
                 catch (HttpListenerException) when (attempt < 5) { }
             }
@@ -80,7 +86,10 @@ namespace RalnoTix.Server
                 var request = JObject.Parse(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd());
                 var fedAuth = context.Request.Cookies["FedAuth"]?.Value ?? "";
                 lock (Data)
+                {
                     body = JsonConvert.SerializeObject(Answer(context.Request.Url.Segments.Last(), request, sessions.GetValueOrDefault(fedAuth)));
+                    Save();
+                }
             }
             catch (Refusal e) { status = e.Code; }
             catch (Exception) { status = 400; }
@@ -89,6 +98,15 @@ namespace RalnoTix.Server
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        void Save()
+        {
+            if (dataFile == null)
+                return;
+            var now = JsonConvert.SerializeObject(Data);
+            if (now != saved)
+                File.WriteAllText(dataFile, saved = now);
         }
 
         sealed class Refusal : Exception

@@ -11,7 +11,7 @@ for (int i = 0; i < args.Length; i++)
 		case "--data": o.DataDir = args[++i]; break;
 		case "--push": o.PushType = args[++i]; break;
 	}
-using var server = ServiceServer.Start(o.DataDir == null ? null : Path.Combine(Directory.CreateDirectory(o.DataDir).FullName, "service.json"));
+using var server = ServiceServer.Start(o.DataDir == null ? null : Path.Combine(o.DataDir, "service.json"));
 o.ServiceUrl = server.Url;
 using var device = DeviceHost.Boot(o);
 Console.WriteLine(device.Screen());

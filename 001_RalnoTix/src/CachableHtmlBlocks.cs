@@ -83,16 +83,21 @@ namespace RalnoTix
             #region chack if properly initialised and has latest data
                 // lasCheck starts at DateTime.MinValue, so the first call in each process always
                 // fetches; after that, once 24 hours pass. A throwing fetch leaves lasCheck
-                // unchanged, so the next call fetches again.
+                // unchanged, so the next call fetches again, and this one uses the blocks kept
+                // in the file.
                 if(lasCheck < DateTime.Now.AddDays(-1)) // check for update every 24h
                 {
                     ServiceProxy x = new ServiceProxy();
-                    SaveToCache(await x.GetHtmlBlocks());
-                    lasCheck = DateTime.Now;
+                    try
+                    {
+                        SaveToCache(cached_blocks = await x.GetHtmlBlocks());
+                        lasCheck = DateTime.Now;
+                    }
+                    catch (Exception) { }
                 }
                 
-                // The file is read only when no dictionary is in memory; DropCache nulls it to
-                // force a reread.
+                // The file is read only when no dictionary is in memory (a fetch replaces it);
+                // DropCache nulls it to force a reread.
                 if(cached_blocks == null)
                     LoadFromCache();
 

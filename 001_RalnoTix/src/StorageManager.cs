@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace RalnoTix
 {
@@ -69,7 +70,8 @@ namespace RalnoTix
 			T result;
 			try
 			{
-				result = (T)value;
+				// After a restart the JSON gives numbers as long and objects as JObject.
+				result = value is T ? (T)value : JToken.FromObject(value).ToObject<T>();
 			}
 			catch
 			{
@@ -80,14 +82,17 @@ namespace RalnoTix
 
 		public static object Get(string key)
 		{
-			if (values == null)
-				Load();
+			lock (_mutex)
+			{
+				if (values == null)
+					Load();
 
-			object value = null;
-			if (values.TryGetValue(key, out value))
-				return value;
+				object value = null;
+				if (values.TryGetValue(key, out value))
+					return value;
 
-			return null;
+				return null;
+			}
 		}
 
 		public static void Put(string key, object value)

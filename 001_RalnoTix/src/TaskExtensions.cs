@@ -7,7 +7,7 @@ namespace RalnoTix
 	{
 		public static bool IsSuccess(this Task task)
 		{
-			return  task.IsCompleted && ! task.IsFaulted; 
+			return  task.IsCompleted && ! task.IsFaulted && ! task.IsCanceled; 
 		}
 
 

@@ -126,6 +126,11 @@ namespace RalnoTix.Tests
 				Assert.False(File.Exists(file));
 				Assert.Equal("01 234 56 78", Get("number_poklici_nas"));
 				Assert.True(File.Exists(file));
+				second.Dispose(); // offline: the next start of the app reads the blocks kept in the file
+				var next = new AssemblyLoadContext("cache-offline", true);
+				c = next.LoadFromAssemblyPath(typeof(RalnoTix.CachableHtmlBlocks).Assembly.Location).GetType("RalnoTix.CachableHtmlBlocks");
+				Assert.Equal("01 234 56 78", Get("number_poklici_nas"));
+				next.Unload();
 			}
 			finally { alc.Unload(); }
 		}

@@ -73,6 +73,10 @@ namespace RalnoTix.Tests
 			Assert.Equal("---", Switches(d));
 			Assert.Empty(d.Dialogs);
 			lock (server.Data) Assert.Empty(server.Data.PushSubscriptions);
+			server.Dispose(); // offline: the change fails and flips back once
+			d.Tap("#notification_Invoce_ToggleButton");
+			Assert.Equal("---", Switches(d));
+			Assert.Empty(d.Dialogs);
 		}
 
 		[Fact]

@@ -69,6 +69,38 @@ namespace RalnoTix.Tests
 			Assert.Contains("#send_state_label \"Poraba ET\"\n    TextView #send_state_current \"31560\"\n    EditText #send_state_new \"\" (Vpišite stanje ET)", s);
 			d.Tap("#send_state_info");
 			d.Shows("Informacija", "Enotna tarifa (ET) velja ves dan.");
+			server.Dispose(); // offline
+			d.Type("#send_state_new", "31600");
+			d.Tap("#submitButton_top");
+			d.Shows("Napaka pri pošiljanju", "Stanja ni bilo mogoče poslati. Poskusite znova.");
+		}
+
+		[Fact]
+		public void ATwoTariffPointWithoutTheElectricityFlagSendsItsVtAndMt()
+		{
+			using var server = ServiceServer.Start();
+			SupplyPoint sp;
+			lock (server.Data) {
+				sp = server.Data.Users[0].SupplyPoints.Single(p => p.CustomerNo == "2000456");
+				sp.State["PLIN"] = 0; // the service then answers two-tariff, not electricity
+			}
+			using var d = Phone.Boot(server);
+			d.SignIn("2000456");
+			d.Tap("Sporočanje stanja");
+			d.Type("#send_state_new:1", "45310");
+			d.Type("#send_state_new:2", "23920");
+			d.Tap("#submitButton_top");
+			d.Shows("Hvala", "Stanje je poslano.");
+			lock (server.Data)
+				Assert.Equal((45310m, 23920m), (sp.State["VT"], sp.State["MT"]));
+		}
+
+		[Fact]
+		public void OnlyATaskThatRanToCompletionIsASuccess()
+		{
+			Assert.True(Task.CompletedTask.IsSuccess());
+			Assert.False(Task.FromCanceled(new CancellationToken(true)).IsSuccess());
+			Assert.False(Task.FromException(new Exception()).IsSuccess());
 		}
 
 		[Fact]

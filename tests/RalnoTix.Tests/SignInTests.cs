@@ -46,8 +46,13 @@ namespace RalnoTix.Tests
 				d.SignIn("2000456", remember: true);
 				Assert.DoesNotContain("Geslo.123", File.ReadAllText(Path.Combine(data, "config.json")));
 				Assert.Equal("Geslo.123", d.Static(Config, "Password"));
+				var info = Activator.CreateInstance(d.App.GetType("RalnoTix.Models.SupplayPointInfo"));
+				info.GetType().GetProperty("IsGasSupplayPoint").SetValue(info, true);
+				d.App.GetType(Config).GetProperty("SuplayPointInfo").SetValue(null, info);
 			}
 			using (var d = Phone.Boot(server, data)) {
+				var kept = d.Static(Config, "SuplayPointInfo");
+				Assert.True((bool)kept.GetType().GetProperty("IsGasSupplayPoint").GetValue(kept));
 				Assert.Equal("Moj Gartaro - 2000456", d.Title);
 				Assert.Equal(0, Locks(d));
 				d.Menu();

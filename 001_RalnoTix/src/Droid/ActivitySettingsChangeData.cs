@@ -114,7 +114,9 @@ namespace RalnoTix.Droid
 					} 
 					else if(token.CanExecute())   
 					{
-						Activities.Global.Alert(this, this.Resources.GetString(Resource.String.error_title), Resources.GetString(Resource.String.could_not_load_data));
+						this.RunOnUiThread(() => {
+							Activities.Global.Alert(this, this.Resources.GetString(Resource.String.error_title), Resources.GetString(Resource.String.could_not_load_data));
+						});
 					}         
 				});
 			});
@@ -150,10 +152,12 @@ namespace RalnoTix.Droid
 			};
 
 
-			string url = GetUrlValue().Result;
-			GDPR_textView.Clickable = true;
-			GDPR_textView.TextFormatted = Android.Text.Html.FromHtml(this.Resources.GetString(Resource.String.Terms_And_Conditions_login_page) + ("<a href=" + url + ">") + this.Resources.GetString(Resource.String.Terms_And_Conditions_hyperlink_text) + "</a>");
-			GDPR_textView.MovementMethod = new LinkMovementMethod();
+			GetUrlValue().ContinueWith(res => this.RunOnUiThread(() => {
+				string url = res.Result;
+				GDPR_textView.Clickable = true;
+				GDPR_textView.TextFormatted = Android.Text.Html.FromHtml(this.Resources.GetString(Resource.String.Terms_And_Conditions_login_page) + ("<a href=" + url + ">") + this.Resources.GetString(Resource.String.Terms_And_Conditions_hyperlink_text) + "</a>");
+				GDPR_textView.MovementMethod = new LinkMovementMethod();
+			}));
 
 
 			GDPR_checkBox.Click += (sen, obj) => {

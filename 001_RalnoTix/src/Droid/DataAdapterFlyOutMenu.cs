@@ -158,6 +158,7 @@ namespace RalnoTix.Droid
                     ConfigurationManager.Config.UserName = blank1;
 
                     Global.NotificationUnresitration (activity);
+                    progress.Dismiss();
 
                     this.intent = new Intent(activity, typeof(ActivityHome));
                     intent.SetFlags(ActivityFlags.ClearTop);
@@ -185,11 +186,12 @@ namespace RalnoTix.Droid
             
             if(intent != null)
             {
+                Intent next = intent;
                 this.activity.RegisterAsyncTask(delegate(System.Threading.CancellationTokenSource sd) {
                     System.Threading.Thread.Sleep(250);
 
                     this.activity.RunOnUiThread(delegate {
-						this.activity.StartActivity(intent);
+						this.activity.StartActivity(next);
                     });
                 });
             }

@@ -20,7 +20,7 @@ namespace RalnoTix.Droid.Activities
 	{
 		TextView textRegistrationStatus,textRegistrationId,textLastMsg;
 		Button buttonRegister;
-		bool registered;
+		bool registered, reverting;
 		ProgressDialog progressDialog;
 		CompoundButton notification_news_ToggleButton,notification_SendReadState_ToggleButton,notification_Invoice_ToggleButton;
         protected ProgressBar loader;
@@ -88,45 +88,62 @@ namespace RalnoTix.Droid.Activities
                 notification_SendReadState_ToggleButton.Checked = opt.Contains(2);
                 notification_Invoice_ToggleButton.Checked = opt.Contains(3);
                 
-                // Each toggle sends its new state at once. On failure the state is flipped back,
-                // which raises CheckedChange again and sends a second request for the reverted
-                // state.
+                // Each toggle sends its new state at once. On failure, a refusal or no answer, the
+                // state is flipped back without sending a request for the reverted state.
                 notification_news_ToggleButton.CheckedChange += async(c,d)=>
                 {
-                    progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.wait), Resources.GetString(Resource.String.please_wait_a_moment), true);
+                    if (reverting) return;
+                    var progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.wait), Resources.GetString(Resource.String.please_wait_a_moment), true);
                     progressDialog.SetCancelable(true);
                     var token = ProvideToken();
-                    var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,1,notification_news_ToggleButton.Checked,token);
+                    var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,1,notification_news_ToggleButton.Checked,token)
+                        .ContinueWith(t => t.IsSuccess() && t.Result.Success);
                     // If the activity's task token is no longer valid, the handler stops before
                     // touching views or the dialog.
                     if (!token.CanExecute())return;
                     progressDialog.Dismiss();
-                    if(!result.Success)
+                    if(!result)
+                    {
+                        reverting = true;
                         notification_news_ToggleButton.Checked = !notification_news_ToggleButton.Checked;
+                        reverting = false;
+                    }
 
                 };
                 notification_SendReadState_ToggleButton.CheckedChange += async(c,d)=>
                 {
-                    progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.wait), Resources.GetString(Resource.String.please_wait_a_moment), true);
+                    if (reverting) return;
+                    var progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.wait), Resources.GetString(Resource.String.please_wait_a_moment), true);
                     progressDialog.SetCancelable(true);
                     var token = ProvideToken();
-                    var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,2,notification_SendReadState_ToggleButton.Checked,token);
+                    var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,2,notification_SendReadState_ToggleButton.Checked,token)
+                        .ContinueWith(t => t.IsSuccess() && t.Result.Success);
                     if (!token.CanExecute())return;
                     progressDialog.Dismiss();
-                    if(!result.Success)
+                    if(!result)
+                    {
+                        reverting = true;
                         notification_SendReadState_ToggleButton.Checked = !notification_SendReadState_ToggleButton.Checked;
+                        reverting = false;
+                    }
 
                 };
                 notification_Invoice_ToggleButton.CheckedChange += async(c,d)=>
                 {
-                    progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.wait), Resources.GetString(Resource.String.please_wait_a_moment), true);
+                    if (reverting) return;
+                    var progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.wait), Resources.GetString(Resource.String.please_wait_a_moment), true);
                     progressDialog.SetCancelable(true);
                     var token = ProvideToken();
-                    var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,3,notification_Invoice_ToggleButton.Checked,token);
+                    var result = await _service_proxy.SubscribePushNotification(ConfigurationManager.Config.DeviceToken,3,notification_Invoice_ToggleButton.Checked,token)
+                        .ContinueWith(t => t.IsSuccess() && t.Result.Success);
                     if (!token.CanExecute())return;
                     progressDialog.Dismiss();
-                    if(!result.Success)
+                    if(!result)
+                    {
+                        reverting = true;
                         notification_Invoice_ToggleButton.Checked = !notification_Invoice_ToggleButton.Checked;
+                        reverting = false;
+                    }
 
                 };
                 // Closes the loading dialog opened before GetPushSubscriptions.

@@ -227,7 +227,7 @@ namespace RalnoTix.Droid.Activities
 
             ReadLineSend.Request request = new ReadLineSend.Request()
             {
-                ConsumptionType = readingLineInfo.IsElectricity ? ReadLineSend.ConsumptionType.Electricity : ReadLineSend.ConsumptionType.Gas,
+                ConsumptionType = readingLineInfo.IsElectricity || readingLineInfo.IsTwoTarifGroup ? ReadLineSend.ConsumptionType.Electricity : ReadLineSend.ConsumptionType.Gas,
                 Username = ConfigurationManager.Config.UserName,
                 IsTwoTariff = readingLineInfo.IsTwoTarifGroup,
                 MetterCode = readingLineInfo.MeterCode,
@@ -236,7 +236,7 @@ namespace RalnoTix.Droid.Activities
 
             // Field choice mirrors the adapter setup in OnCreate: gas uses Consumption, two-tariff
             // uses VT and MT, single-tariff electricity uses ET.
-            if (!readingLineInfo.IsElectricity)
+            if (!readingLineInfo.IsElectricity && !readingLineInfo.IsTwoTarifGroup)
             {
                 request.GasConsumption = Consumption;
             }
@@ -250,7 +250,17 @@ namespace RalnoTix.Droid.Activities
                 request.ET = Consumption;
             }
 
-            ReadLineSend.Response result = await _service_proxy.SendReadingLine(request);
+            ReadLineSend.Response result;
+            try
+            {
+                result = await _service_proxy.SendReadingLine(request);
+            }
+            catch (Exception)
+            {
+                // No answer: the failure alert is shown and the buttons are restored.
+                DisplaySubmitResult(false);
+                return;
+            }
 
             // On a rejected submission the server's description is shown and DisplaySubmitResult
             // is skipped.

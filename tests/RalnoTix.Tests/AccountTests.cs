@@ -12,15 +12,6 @@ namespace RalnoTix.Tests
 	{
 		const string Required = "Prosimo, izpolnite zahtevana polja.", Saved = "Podatki so shranjeni.";
 
-		static DeviceHost SignedIn(ServiceServer server, string supplyPoint = "1000123", bool large = false, params string[] taps)
-		{
-			var d = Phone.Boot(server, large: large);
-			d.SignIn(supplyPoint);
-			foreach (var t in taps)
-				d.Tap(t);
-			return d;
-		}
-
 		static void Open(DeviceHost d, string tap, string screen, bool back = true)
 		{
 			d.Tap(tap);
@@ -39,13 +30,11 @@ namespace RalnoTix.Tests
 			d.Back();
 		}
 
-		static SupplyPoint Point(ServiceServer server, string no) => server.Data.Users.Single(u => u.UserName == "ana").SupplyPoints.Single(s => s.CustomerNo == no);
-
 		[Fact]
 		public void ChosenSupplyPointNamesHomeAndAFourGroupLocksTheInvoicesTile()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, "4000789");
+			using var d = Phone.SignedIn(server, "4000789");
 			Assert.Equal("Moj Gartaro - 4000789", d.Title);
 			Assert.Equal("4POS", d.Static(Config, "CustomerPostingGroup"));
 			Assert.Equal(1, Locks(d));
@@ -84,7 +73,7 @@ namespace RalnoTix.Tests
 		public void DrawerAndLargeLeftMenuOpenTheirScreensAndTheMenuKeepsItsScroll()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, large: true);
+			using var d = Phone.SignedIn(server, large: true);
 			var s = d.Screen();
 			Assert.Equal((5, 4, 1), (Regex.Count(s, "#left_menu_ll_1"), Regex.Count(s, "#left_menu_ll_2"), Regex.Count(s, "#blank_column\n")));
 			d.Menu();
@@ -103,7 +92,7 @@ namespace RalnoTix.Tests
 		public void UserProfileShowsTheCustomersData()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, "2000456", taps: "Profil");
+			using var d = Phone.SignedIn(server, "2000456", taps: "Profil");
 			Assert.True(d.WaitFor(() => d.ScreenHas("\"Ana Novak\"")), d.Screen());
 			foreach (var v in new[] { "2000456", "Trubarjeva cesta 5", "2000 Maribor", "041 123 456", "ana.novak@example.si", "3500", "62,00" })
 				Assert.Contains("\"" + v + "\"", d.Screen());
@@ -113,7 +102,7 @@ namespace RalnoTix.Tests
 		public void SettingsShowTheirTextAndOpenBothChangeScreens()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, taps: "Nastavitve");
+			using var d = Phone.SignedIn(server, taps: "Nastavitve");
 			Assert.True(d.WaitFor(() => d.ScreenHas("#SettingsWebView: Uredite svoje podatke, geslo in obvestila.")), d.Screen());
 			Open(d, "Sprememba podatkov", "ActivitySettingsChangeData", false);
 			d.Back();
@@ -124,7 +113,7 @@ namespace RalnoTix.Tests
 		public void ChangeDataIsFilledFromTheServerAndAnAgreedChangeIsKept()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, taps: new[] { "Nastavitve", "Sprememba podatkov" });
+			using var d = Phone.SignedIn(server, taps: new[] { "Nastavitve", "Sprememba podatkov" });
 			Assert.True(d.WaitFor(() => d.ScreenHas("\"ana.novak@example.si\"")), d.Screen());
 			foreach (var v in new[] { "#tf_telephone \"041 123 456\"", "#tf_energyestimatedper \"1800\"", "#tf_estimatedamount \"95,00\"", "\"Pošlji spremembe\" (disabled)" })
 				Assert.Contains(v, d.Screen());
@@ -134,7 +123,7 @@ namespace RalnoTix.Tests
 			Assert.DoesNotContain("(disabled)", d.Screen());
 			Submit(d, Saved, "#tf_email", "ana@novi.si", "#tf_energyestimatedper", "2000", "#tf_additionalchange", "Nova peč");
 			lock (server.Data) {
-				var p = Point(server, "1000123");
+				var p = server.Point("1000123");
 				Assert.Equal(("ana@novi.si", "2000", "95,00", "Nova peč"), (p.EMail, p.EstimatedYearConsumption, p.UMCAmount, p.Comment));
 			}
 		}
@@ -143,7 +132,7 @@ namespace RalnoTix.Tests
 		public void ChangeDataNeedsAnAtInTheEmailAndACommentForChangedAmounts()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, taps: new[] { "Nastavitve", "Sprememba podatkov" });
+			using var d = Phone.SignedIn(server, taps: new[] { "Nastavitve", "Sprememba podatkov" });
 			Assert.True(d.WaitFor(() => d.ScreenHas("\"ana.novak@example.si\"")), d.Screen());
 			d.Tap("#GDPR_checkBox");
 			Submit(d, Required, "#tf_email", "ana.novi.si");
@@ -151,7 +140,7 @@ namespace RalnoTix.Tests
 			Submit(d, Required, "#tf_energyestimatedper", "1800", "#tf_estimatedamount", "80,00");
 			Submit(d, Saved, "#tf_estimatedamount", "95,00");
 			lock (server.Data) {
-				var p = Point(server, "1000123");
+				var p = server.Point("1000123");
 				Assert.Equal(("ana@novi.si", "1800", "95,00"), (p.EMail, p.EstimatedYearConsumption, p.UMCAmount));
 			}
 		}
@@ -160,7 +149,7 @@ namespace RalnoTix.Tests
 		public void ChangePasswordChecksItsFieldsAndTheNextSignInNeedsTheNewOne()
 		{
 			using var server = ServiceServer.Start();
-			using var d = SignedIn(server, taps: new[] { "Nastavitve", "Sprememba gesla" });
+			using var d = Phone.SignedIn(server, taps: new[] { "Nastavitve", "Sprememba gesla" });
 			Submit(d, "Vnesite staro in novo geslo.", "#tf_old_password", "Geslo.123");
 			Submit(d, "Gesli se ne ujemata.", "#tf_new_password", "Novo.456", "#tf_confirm_new_password", "Novo.457");
 			Submit(d, "Trenutno geslo ni pravilno.", "#tf_old_password", "Geslo", "#tf_confirm_new_password", "Novo.456");

@@ -3,6 +3,7 @@ using System.Reflection;
 using RalnoTix.Device;
 using RalnoTix.Server;
 using Xunit;
+using static RalnoTix.DataModel;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -17,6 +18,19 @@ namespace RalnoTix.Tests
 				Assert.True(d.WaitFor(() => d.TopActivity == "ActivityHome"), d.Screen());
 			return d;
 		}
+
+		/// <summary>Boots, signs in with the supply point and taps through to a screen.</summary>
+		public static DeviceHost SignedIn(ServiceServer server, string supplyPoint = "1000123", bool large = false, params string[] taps)
+		{
+			var d = Boot(server, large: large);
+			d.SignIn(supplyPoint);
+			foreach (var t in taps)
+				d.Tap(t);
+			return d;
+		}
+
+		/// <summary>The seed user's supply point on the server.</summary>
+		public static SupplyPoint Point(this ServiceServer server, string no) => server.Data.Users.Single(u => u.UserName == "ana").SupplyPoints.Single(s => s.CustomerNo == no);
 
 		/// <summary>Signs in from the login screen (opened by a locked tile) and picks the supply point.</summary>
 		public static void SignIn(this DeviceHost d, string supplyPoint, bool remember = false, string password = "Geslo.123")

@@ -23,9 +23,7 @@ namespace RalnoTix.Tests
 		public void RowsFollowTheMeterAndAnAcceptedReadingShowsItsPricedPreview()
 		{
 			using var server = ServiceServer.Start();
-			using var d = Phone.Boot(server);
-			d.SignIn("2000456");
-			d.Tap("Sporočanje stanja");
+			using var d = Phone.SignedIn(server, "2000456", taps: "Sporočanje stanja");
 			var s = d.Screen();
 			Assert.Contains("za višjo (VT) in nižjo (MT) tarifo", s);
 			Assert.Equal(2, Count(s, "#send_state_label"));
@@ -50,7 +48,7 @@ namespace RalnoTix.Tests
 			Assert.Contains("\"Skupaj brez DDV\"\n    TextView #preview_quantity\n    TextView #preview_price\n    TextView #preview_vat\n    TextView #preview_amount \"18,85\"", s);
 			Assert.Contains("\"Skupaj z DDV\"\n    TextView #preview_quantity\n    TextView #preview_price\n    TextView #preview_vat\n    TextView #preview_amount \"23,00\"", s);
 			lock (server.Data) {
-				var sp = server.Data.Users[0].SupplyPoints.Single(p => p.CustomerNo == "2000456");
+				var sp = server.Point("2000456");
 				Assert.Equal((45310m, 23920m, true), (sp.State["VT"], sp.State["MT"], sp.StateSent));
 			}
 
@@ -81,12 +79,10 @@ namespace RalnoTix.Tests
 			using var server = ServiceServer.Start();
 			SupplyPoint sp;
 			lock (server.Data) {
-				sp = server.Data.Users[0].SupplyPoints.Single(p => p.CustomerNo == "2000456");
+				sp = server.Point("2000456");
 				sp.State["PLIN"] = 0; // the service then answers two-tariff, not electricity
 			}
-			using var d = Phone.Boot(server);
-			d.SignIn("2000456");
-			d.Tap("Sporočanje stanja");
+			using var d = Phone.SignedIn(server, "2000456", taps: "Sporočanje stanja");
 			d.Type("#send_state_new:1", "45310");
 			d.Type("#send_state_new:2", "23920");
 			d.Tap("#submitButton_top");
@@ -107,15 +103,13 @@ namespace RalnoTix.Tests
 		public void RefusedReadingsShowTheServersTextAndChangeNothing()
 		{
 			using var server = ServiceServer.Start();
-			using var d = Phone.Boot(server);
-			d.SignIn("2000456");
-			d.Tap("Sporočanje stanja");
+			using var d = Phone.SignedIn(server, "2000456", taps: "Sporočanje stanja");
 			d.Type("#send_state_new:1", "45310");
 			d.Tap("#submitButton_top");
 			d.Shows("Napaka", "Novo stanje MT (0) ne sme biti nižje od trenutnega stanja (23870).");
 			SupplyPoint sp;
 			lock (server.Data) {
-				sp = server.Data.Users[0].SupplyPoints.Single(p => p.CustomerNo == "2000456");
+				sp = server.Point("2000456");
 				sp.ReadFromDays = 1;
 			}
 			d.Type("#send_state_new:2", "23920");

@@ -59,7 +59,7 @@ namespace RalnoTix.Tests
 		public static object Static(this DeviceHost d, string type, string member)
 		{
 			var t = d.App.GetType(type, true);
-			return (object)t.GetField(member)?.GetValue(null) ?? t.GetProperty(member).GetValue(null);
+			return t.GetField(member)?.GetValue(null) ?? t.GetProperty(member).GetValue(null);
 		}
 
 		public static string Temp() => Directory.CreateTempSubdirectory("ralnotix-test-").FullName;

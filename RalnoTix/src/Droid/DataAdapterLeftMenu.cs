@@ -168,7 +168,7 @@ namespace RalnoTix.Droid
 		private void itemClickEvent(object sender){
 			
 			// Identify clicked item 
-			TextView txtViewId = ((View)(RelativeLayout)sender).FindViewById<TextView> (Resource.Id.textView_id);
+			TextView txtViewId = ((RelativeLayout)sender).FindViewById<TextView> (Resource.Id.textView_id);
 			int clickedPosition = int.Parse(txtViewId.Text);
 
 			// Logged-out taps on sign-in-only items open login instead. This relies on the list

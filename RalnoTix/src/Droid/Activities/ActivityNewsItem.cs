@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Android.Content;
-using Android.Graphics.Drawables;
 
 
 namespace RalnoTix.Droid.Activities
@@ -27,7 +26,7 @@ namespace RalnoTix.Droid.Activities
             web_view.SetWebViewClient(webClient);
 
             web_view.SetBackgroundColor(Color.Transparent);
-            web_view.SetBackgroundDrawable((Drawable)null);
+            web_view.SetBackgroundDrawable(null);
             web_view.SetBackgroundResource(0);
             web_view.Settings.JavaScriptEnabled = true;
             // Links are cleared and the HTML formatted to the scaled 32 dimension before loading;

@@ -10,7 +10,6 @@ using Android.Webkit;
 using System.Threading.Tasks;
 using System.Text;
 using System.Net.Http;
-using Android.Graphics.Drawables;
 using RalnoTix.Droid.Adapters;
 
 namespace RalnoTix.Droid.Activities
@@ -59,7 +58,7 @@ namespace RalnoTix.Droid.Activities
             web_view.SetWebViewClient(webClient);
 
             web_view.SetBackgroundColor(Color.Transparent);
-            web_view.SetBackgroundDrawable((Drawable)null);
+            web_view.SetBackgroundDrawable(null);
             web_view.SetBackgroundResource(0);
             web_view.Settings.JavaScriptEnabled = true;
 

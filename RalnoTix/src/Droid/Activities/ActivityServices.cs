@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using RalnoTix.Droid.Adapters;
@@ -28,7 +27,7 @@ namespace RalnoTix.Droid.Activities
             web_view.SetWebViewClient(webClient);
 
             web_view.SetBackgroundColor(Color.Transparent);
-            web_view.SetBackgroundDrawable((Drawable)null);
+            web_view.SetBackgroundDrawable(null);
             web_view.SetBackgroundResource(0);
             web_view.Settings.JavaScriptEnabled = true;
 

@@ -6,7 +6,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using Android.Webkit;
@@ -60,7 +59,7 @@ namespace RalnoTix.Droid.Activities
             webClient_top.loader = loader_top;
             webview_top.SetWebViewClient(webClient_top);
             webview_top.SetBackgroundColor(Color.Transparent);
-            webview_top.SetBackgroundDrawable((Drawable)null);
+            webview_top.SetBackgroundDrawable(null);
             webview_top.SetBackgroundResource(0);
             webview_top.Settings.JavaScriptEnabled = true;
 
@@ -70,7 +69,7 @@ namespace RalnoTix.Droid.Activities
             webClient_bottom.loader = loader_bottom;
             webview_bottom.SetWebViewClient(webClient_bottom);
             webview_bottom.SetBackgroundColor(Color.Transparent);
-            webview_bottom.SetBackgroundDrawable((Drawable)null);
+            webview_bottom.SetBackgroundDrawable(null);
             webview_bottom.SetBackgroundResource(0);
             webview_bottom.Settings.JavaScriptEnabled = true; 
 

@@ -121,9 +121,7 @@ namespace RalnoTix
                 style = hblock.style;
             }
 
-            string fonts = "";
-
-	        fonts = @"@font-face {
+            string fonts = @"@font-face {
                                         font-family: 'EniExpReg';
                                         src: url('file:///android_asset/Fonts/EniExpReg.ttf');
                                         }";

@@ -15,8 +15,7 @@ namespace RalnoTix
             {
                 get
                 {
-                    var c = StorageManager.Get<string>("a1") ?? String.Empty;
-                    return c;
+                    return StorageManager.Get<string>("a1") ?? String.Empty;
                 }
                 set
                 {
@@ -36,8 +35,7 @@ namespace RalnoTix
                     {
                         // A missing value is decrypted as an empty string; any decryption failure
                         // falls through to an empty password instead of throwing.
-                        var c = Encryption.Decrypt(StorageManager.Get<string>("a2") ?? String.Empty);
-                        return c;
+                        return Encryption.Decrypt(StorageManager.Get<string>("a2") ?? String.Empty);
                     }
                     catch
                     {
@@ -119,8 +117,7 @@ namespace RalnoTix
                 {
                     // An unset value comes back as default(DateTime), which callers would see as
                     // never updated.
-                    var c = StorageManager.Get<DateTime>("a5");
-                    return c;
+                    return StorageManager.Get<DateTime>("a5");
                 }
                 set
                 {
@@ -136,8 +133,7 @@ namespace RalnoTix
             {
                 get
                 {
-                    var c = StorageManager.Get<string>("a6") ?? String.Empty;
-                    return c;
+                    return StorageManager.Get<string>("a6") ?? String.Empty;
                 }
                 set
                 {
@@ -172,8 +168,7 @@ namespace RalnoTix
             {
                 get
                 {
-                    var c = StorageManager.Get<string>("d1") ?? String.Empty;
-                    return c;
+                    return StorageManager.Get<string>("d1") ?? String.Empty;
                 }
                 set
                 {

@@ -80,9 +80,7 @@ namespace RalnoTix
                 var row = monthRow.ToArray();
                 for (int i = 1; i < row.Length; i++)
                 {
-                    var dataCell = row[i];
-
-                    retVal[i][columnIndex] = dataCell;
+                    retVal[i][columnIndex] = row[i];
                 }
 
                 columnIndex++;
@@ -231,7 +229,7 @@ namespace RalnoTix
         {
             // SingleOrDefault throws if two records share a year and month. A "Date" that is not a
             // boxed DateTime never matches, and a missing "Date" key throws.
-            var retVal = _consumptionData.SingleOrDefault(row =>
+            return _consumptionData.SingleOrDefault(row =>
             {
                 var dt = row["Date"];
                 if (dt is DateTime)
@@ -248,8 +246,6 @@ namespace RalnoTix
 
                 return false;
             });
-
-            return retVal;
         }
 
         public Dictionary<string, string> CreateChartBarColors(object[][] dataSet)

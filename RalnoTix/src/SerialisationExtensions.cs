@@ -9,8 +9,7 @@ namespace RalnoTix
         /// </summary>
         public static string ToJson(this object obj)
         {
-            var serObj = JsonConvert.SerializeObject(obj);
-            return serObj;
+            return JsonConvert.SerializeObject(obj);
         }
     }
 }

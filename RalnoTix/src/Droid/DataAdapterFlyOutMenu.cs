@@ -149,13 +149,8 @@ namespace RalnoTix.Droid
                     // set configuration of account to logout state
                     ConfigurationManager.Config.isAuthentificated = false;
                     ConfigurationManager.Config.FedAuth = "";
-                    string blank = "";
-                    ConfigurationManager.Config.Password = blank;
-                    ConfigurationManager.Config.UserName = blank;
-
-                    string blank1 = "";
-                    ConfigurationManager.Config.Password = blank1;
-                    ConfigurationManager.Config.UserName = blank1;
+                    ConfigurationManager.Config.Password = "";
+                    ConfigurationManager.Config.UserName = "";
 
                     Global.NotificationUnresitration (activity);
                     progress.Dismiss();

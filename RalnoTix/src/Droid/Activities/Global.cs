@@ -167,9 +167,7 @@ namespace RalnoTix.Droid.Activities
         /// </summary>
         public static string formatHtml(string inneHtml, int fontsize)
         {
-			string font_briem_eni_exp_pro_bold = "";
-
-			font_briem_eni_exp_pro_bold = @"@font-face {
+			string font_briem_eni_exp_pro_bold = @"@font-face {
                                 font-family: 'EniExpReg';
                                 src: url('file:///android_asset/Fonts/EniExpReg.ttf'); 
                               }";

@@ -59,8 +59,8 @@ namespace RalnoTix
             var dataColumnCount = headers.Length - 1;
             var myRange = Enumerable.Range(0, dataColumnCount);
             // Each series row has 13 slots: the series name, then one value per month.
-            var dataArrayLength = myRange.Select(x => new object[13]).ToArray();
-            retVal.AddRange(dataArrayLength);
+            var seriesRows = myRange.Select(x => new object[13]).ToArray();
+            retVal.AddRange(seriesRows);
 
             int columnIndex = 1;
             foreach (var colName in headers.Skip(1))
@@ -205,7 +205,7 @@ namespace RalnoTix
         private object[] GetValuesFromRow(Dictionary<string, object> row, params string[] keys)
         {
             var retVal = new object[keys.Length];
-            int val = 0;
+            int index = 0;
 
 
             foreach (var key in keys)
@@ -213,14 +213,14 @@ namespace RalnoTix
                 // A missing month or key yields 0, so every row keeps the same width.
                 if (row != null && row.ContainsKey(key))
                 {
-                    retVal[val] = row[key];
+                    retVal[index] = row[key];
                 }
                 else
                 {
-                    retVal[val] = 0;
+                    retVal[index] = 0;
                 }
 
-                val++;
+                index++;
             }
             return retVal;
         }

@@ -141,7 +141,7 @@ namespace RalnoTix
                     }
                 }
 
-                object[] tmp = new object[13];
+                object[] table = new object[13];
                 // Widens the table for the spread-out columns. With 2 items and a count of 2,
                 // lastelementno = 2 + 2 - 1 = 3, so every row has 4 cells.
                 int lastelementno = consumption.Consumption.Length; if (hasemptyrows) { lastelementno = lastelementno + emptyrowscounter - 1; }
@@ -154,22 +154,22 @@ namespace RalnoTix
                     Dictionary<string, object> item = consumption.Consumption[i];
                     string[] keyarray = item.Keys.ToArray();
                     string lastyr = null;int yrcounter=0;
-                    for (int x = 0; x < tmp.Length; x++)
+                    for (int x = 0; x < table.Length; x++)
                     {
-                        object[] tmpinarray;
+                        object[] tableRow;
                         //assign objectdata if null
-                        if (tmp[x] == null) {
-                            tmpinarray = new object[lastelementno + 1];
-                            for (int y = 0; y < tmpinarray.Length; y++) { tmpinarray[y] = null; }
-                            tmp[x] = tmpinarray;
+                        if (table[x] == null) {
+                            tableRow = new object[lastelementno + 1];
+                            for (int y = 0; y < tableRow.Length; y++) { tableRow[y] = null; }
+                            table[x] = tableRow;
                         }
-                        else { tmpinarray = (object[])tmp[x]; }
+                        else { tableRow = (object[])table[x]; }
                         //assign row values
                         if (i == 0)
                         {
                             // The header cell gets a trailing space so the first item's label
                             // stays a string column label and is never taken as a number.
-                            if (x == 0) { tmpinarray[1] = item[keyarray[x]]?.ToString() + " "; }else { tmpinarray[1] = stringtoint(item[keyarray[x]]); } tmpinarray[0] = keyarray[x]; }
+                            if (x == 0) { tableRow[1] = item[keyarray[x]]?.ToString() + " "; }else { tableRow[1] = stringtoint(item[keyarray[x]]); } tableRow[0] = keyarray[x]; }
                         else {
                             // The non-short-circuit & gives the same result here because both
                             // sides are plain bools.
@@ -180,7 +180,7 @@ namespace RalnoTix
                                 {
                                     // The last item's label is repeated over every extra column,
                                     // so each spread column gets a heading.
-                                    for (int z = i+1; z <= lastelementno; z++) { tmpinarray[z] = item[keyarray[x]]?.ToString() + " "; }
+                                    for (int z = i+1; z <= lastelementno; z++) { tableRow[z] = item[keyarray[x]]?.ToString() + " "; }
                                 }
                                 else
                                 {
@@ -191,27 +191,27 @@ namespace RalnoTix
                                     // i+2.
                                     if (lastyr == null) { lastyr = val.ToString();yrcounter = 1; }
                                     else if (lastyr != val.ToString()){ yrcounter++; lastyr = val.ToString(); }
-                                    if (x == 0) {tmpinarray[i + yrcounter] = val.ToString();}else {tmpinarray[i + yrcounter] = stringtoint(val);}
+                                    if (x == 0) {tableRow[i + yrcounter] = val.ToString();}else {tableRow[i + yrcounter] = stringtoint(val);}
                                 }
                             }
                             else {
                                 // Ordinary case: item i goes in column i+1, after the key-name
                                 // column.
-                                if (x == 0) { tmpinarray[i + 1] = item[keyarray[x]].ToString(); } else { tmpinarray[i + 1] = stringtoint(item[keyarray[x]]); } }
+                                if (x == 0) { tableRow[i + 1] = item[keyarray[x]].ToString(); } else { tableRow[i + 1] = stringtoint(item[keyarray[x]]); } }
                      }
                     }
                 }
                 //construct series
 
-                string deleteallthesslines = "{0: {type: \"bars\", color:\"#ffd300\"},1: {type: \"bars\", color:\"#afafaf\"}}";
+                string seriesOptions = "{0: {type: \"bars\", color:\"#ffd300\"},1: {type: \"bars\", color:\"#afafaf\"}}";
                 // With two items where one is the empty-marked one, only one bar series is
                 // configured. The second colour is dropped to match.
-                if (hasemptyrows && consumption.Consumption.Length == 2) { deleteallthesslines = "{0: {type: \"bars\", color:\"#ffd300\"}}"; }
+                if (hasemptyrows && consumption.Consumption.Length == 2) { seriesOptions = "{0: {type: \"bars\", color:\"#ffd300\"}}"; }
                 
                 // The jagged object array serializes as nested JSON arrays, which is the shape
                 // arrayToDataTable takes.
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(tmp);
-                json = _chartDataConstruct.Replace("{{series}}", deleteallthesslines).Replace("{{Consumption}}", json);
+                string json = Newtonsoft.Json.JsonConvert.SerializeObject(table);
+                json = _chartDataConstruct.Replace("{{series}}", seriesOptions).Replace("{{Consumption}}", json);
                 return json;
             }
             public class Request : DataModel.Request

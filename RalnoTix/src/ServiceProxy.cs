@@ -25,7 +25,7 @@ namespace RalnoTix
         /// answer. A request without a Username gets the signed-in one. Any failure calls
         /// error_action and faults the task.
         /// </summary>
-        async Task<T> Post<T>(DataModel.Request request, CancellationTokenSource a, Action sent, Action done, ErrorAction error_action)
+        async Task<T> Post<T>(DataModel.Request request, CancellationTokenSource cancellation, Action sent, Action done, ErrorAction error_action)
         {
             request.Username = request.Username ?? ConfigurationManager.Config.UserName;
             request.lcid = (int)ConfigurationManager.Config.CurrentLCID;
@@ -38,7 +38,7 @@ namespace RalnoTix
                     if (!String.IsNullOrEmpty(ConfigurationManager.Config.FedAuth))
                         message.Headers.Add("Cookie", "FedAuth=" + ConfigurationManager.Config.FedAuth);
                     sent?.Invoke();
-                    var response = await client.SendAsync(message, a?.Token ?? CancellationToken.None);
+                    var response = await client.SendAsync(message, cancellation?.Token ?? CancellationToken.None);
                     done?.Invoke();
                     response.EnsureSuccessStatusCode();
                     return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
@@ -49,7 +49,7 @@ namespace RalnoTix
                 var status = new NetworkStatusResponse();
                 if (Reachability.InternetConnectionStatus() == NetworkStatus.NotReachable)
                     status.networkStatus = NetworkStatusEnum.NetworkDown;
-                error_action?.Invoke(status, a);
+                error_action?.Invoke(status, cancellation);
                 throw;
             }
         }
@@ -60,9 +60,9 @@ namespace RalnoTix
             return (await Post<HtmlBlocks.Response>(new HtmlBlocks.Request { lcid = (int)ConfigurationManager.Config.CurrentLCID }, null, null, null, null)).HtmlBlocks;
         }
 
-        public async Task<bool> AuthentificateUser(string user, string password, bool rememberMe, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public async Task<bool> AuthentificateUser(string user, string password, bool rememberMe, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            var response = await Post<UserAuthentification.Response>(new UserAuthentification.Request { Username = user, Password = password, RemeberMe = rememberMe }, a, sent, done, error_action);
+            var response = await Post<UserAuthentification.Response>(new UserAuthentification.Request { Username = user, Password = password, RemeberMe = rememberMe }, cancellation, sent, done, error_action);
             ConfigurationManager.Config.isAuthentificated = response.isAuthentificated;
             if (response.isAuthentificated)
             {
@@ -72,85 +72,85 @@ namespace RalnoTix
             return response.isAuthentificated;
         }
 
-        public Task<TaskResponse<List<Dictionary<string, object>>>> GetCustomersList(CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<TaskResponse<List<Dictionary<string, object>>>> GetCustomersList(CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<TaskResponse<List<Dictionary<string, object>>>>(new CustomersList.Request(), a, sent, done, error_action);
+            return Post<TaskResponse<List<Dictionary<string, object>>>>(new CustomersList.Request(), cancellation, sent, done, error_action);
         }
 
-        public Task<CustomerData.Response> GetCustomerData(CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<CustomerData.Response> GetCustomerData(CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<CustomerData.Response>(new CustomerData.Request { SuplayPoint = SuplayPoint }, a, sent, done, error_action);
+            return Post<CustomerData.Response>(new CustomerData.Request { SuplayPoint = SuplayPoint }, cancellation, sent, done, error_action);
         }
 
-        public Task<UpdateCustomerData.Response> UpdateUserData(string email, string estConsumption, string umc, string phone, string comment, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<UpdateCustomerData.Response> UpdateUserData(string email, string estConsumption, string umc, string phone, string comment, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
             var request = new UpdateCustomerData.Request { SuplayPoint = SuplayPoint, Email = email, strEstConsumption = estConsumption, strUMC = umc, Telephone = phone, userComment = comment };
-            return Post<UpdateCustomerData.Response>(request, a, sent, done, error_action);
+            return Post<UpdateCustomerData.Response>(request, cancellation, sent, done, error_action);
         }
 
-        public Task<ChangePassword.Response> ChangePassword(string newPassword, string oldPassword, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<ChangePassword.Response> ChangePassword(string newPassword, string oldPassword, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<ChangePassword.Response>(new ChangePassword.Request { newPassword = newPassword, oldPassword = oldPassword }, a, sent, done, error_action);
+            return Post<ChangePassword.Response>(new ChangePassword.Request { newPassword = newPassword, oldPassword = oldPassword }, cancellation, sent, done, error_action);
         }
 
-        public Task<RegisterNewsLetter.Response> RegisterNewsLetter(string name, string surname, string email, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<RegisterNewsLetter.Response> RegisterNewsLetter(string name, string surname, string email, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
             var request = new RegisterNewsLetter.Request { SuplayPoint = SuplayPoint, name = name, surname = surname, emailAddress = email };
-            return Post<RegisterNewsLetter.Response>(request, a, sent, done, error_action);
+            return Post<RegisterNewsLetter.Response>(request, cancellation, sent, done, error_action);
         }
 
-        public Task<GetNews.Response> GetNews(CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<GetNews.Response> GetNews(CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<GetNews.Response>(new GetNews.Request(), a, sent, done, error_action);
+            return Post<GetNews.Response>(new GetNews.Request(), cancellation, sent, done, error_action);
         }
 
-        public Task<GetTermsAndConditionsUrl.Response> GetTermsAndConditionsUrl(CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<GetTermsAndConditionsUrl.Response> GetTermsAndConditionsUrl(CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<GetTermsAndConditionsUrl.Response>(new GetTermsAndConditionsUrl.Request(), a, sent, done, error_action);
+            return Post<GetTermsAndConditionsUrl.Response>(new GetTermsAndConditionsUrl.Request(), cancellation, sent, done, error_action);
         }
 
-        public Task<ReadingLineInfo.Response> GetReadingLineInfo(string suplayPoint, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<ReadingLineInfo.Response> GetReadingLineInfo(string suplayPoint, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<ReadingLineInfo.Response>(new ReadingLineInfo.Request { SuplayPoint = suplayPoint }, a, sent, done, error_action);
+            return Post<ReadingLineInfo.Response>(new ReadingLineInfo.Request { SuplayPoint = suplayPoint }, cancellation, sent, done, error_action);
         }
 
-        public Task<ReadLineSend.Response> SendReadingLine(ReadLineSend.Request request, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<ReadLineSend.Response> SendReadingLine(ReadLineSend.Request request, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<ReadLineSend.Response>(request, a, sent, done, error_action);
+            return Post<ReadLineSend.Response>(request, cancellation, sent, done, error_action);
         }
 
-        public Task<ChangeServiceStatus.Response> ChangeServiceStatus(ServiceType serviceType, bool enable, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<ChangeServiceStatus.Response> ChangeServiceStatus(ServiceType serviceType, bool enable, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
             var request = new ChangeServiceStatus.Request { SuplayPoint = SuplayPoint, serviceType = (int)serviceType, enableService = enable };
-            return Post<ChangeServiceStatus.Response>(request, a, sent, done, error_action);
+            return Post<ChangeServiceStatus.Response>(request, cancellation, sent, done, error_action);
         }
 
-        public Task<PushSubscriptions.Response> GetPushSubscriptions(string deviceToken, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<PushSubscriptions.Response> GetPushSubscriptions(string deviceToken, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<PushSubscriptions.Response>(new PushSubscriptions.Request { SuplayPoint = SuplayPoint, deviceToken = deviceToken }, a, sent, done, error_action);
+            return Post<PushSubscriptions.Response>(new PushSubscriptions.Request { SuplayPoint = SuplayPoint, deviceToken = deviceToken }, cancellation, sent, done, error_action);
         }
 
-        public Task<PushNotifications.Response> SubscribePushNotification(string deviceToken, int type, bool enabled, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<PushNotifications.Response> SubscribePushNotification(string deviceToken, int type, bool enabled, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
             var request = new PushNotifications.Request { SuplayPoint = SuplayPoint, deviceToken = deviceToken, subscriptionType = type, enabled = enabled };
-            return Post<PushNotifications.Response>(request, a, sent, done, error_action);
+            return Post<PushNotifications.Response>(request, cancellation, sent, done, error_action);
         }
 
-        public Task<CustomerInvoices.Response> GetCustomerInvoices(CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<CustomerInvoices.Response> GetCustomerInvoices(CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
-            return Post<CustomerInvoices.Response>(new CustomerInvoices.Request { SuplayPoint = SuplayPoint }, a, sent, done, error_action);
+            return Post<CustomerInvoices.Response>(new CustomerInvoices.Request { SuplayPoint = SuplayPoint }, cancellation, sent, done, error_action);
         }
 
-        public Task<Rma.Response> SubmitRma(string documentNo, string email, string cause, string message, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<Rma.Response> SubmitRma(string documentNo, string email, string cause, string message, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
             var request = new Rma.Request { SuplayPoint = SuplayPoint, DocumentNo = documentNo, EmailAddress = email, Cause = cause, Message = message };
-            return Post<Rma.Response>(request, a, sent, done, error_action);
+            return Post<Rma.Response>(request, cancellation, sent, done, error_action);
         }
 
-        public Task<ConsumptionPreview.Response> GetConsumption(string year, string secondYear, CancellationTokenSource a = null, Action sent = null, Action done = null, ErrorAction error_action = null)
+        public Task<ConsumptionPreview.Response> GetConsumption(string year, string secondYear, CancellationTokenSource cancellation = null, Action sent = null, Action done = null, ErrorAction error_action = null)
         {
             var request = new ConsumptionPreview.Request { SuplayPoint = SuplayPoint, Year = year, SecondYear = secondYear };
-            return Post<ConsumptionPreview.Response>(request, a, sent, done, error_action);
+            return Post<ConsumptionPreview.Response>(request, cancellation, sent, done, error_action);
         }
     }
 }

@@ -166,7 +166,7 @@ namespace Android.OS
 {
 	public class Bundle : Java.Lang.Object { }
 
-	public enum BuildVersionCodes { Q = 29 }
+	public enum BuildVersionCodes { IceCreamSandwich = 14, Q = 29 }
 
 	public static class Build
 	{

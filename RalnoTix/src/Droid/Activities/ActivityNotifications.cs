@@ -31,7 +31,7 @@ namespace RalnoTix.Droid.Activities
             {
                 // Switch widgets need SDK 14 or later; an unreadable version number falls back to
                 // the CheckBox layout.
-                if (int.Parse(Global.GetAndroidVersionNumber().sdkNum) >= 14) use_switches = true;
+                if (int.Parse(Global.GetAndroidVersionNumber().sdkNum) >= (int)BuildVersionCodes.IceCreamSandwich) use_switches = true;
             }
             catch { }
 		    if (use_switches)
